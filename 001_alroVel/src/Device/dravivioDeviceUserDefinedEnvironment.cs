@@ -1,0 +1,48 @@
+using alroVel.User;
+using alroVel.User.Bike;
+
+namespace alroVel.Device
+{
+    /// <summary>
+    /// Device environment with a fixed user and bike. Both are required, so the derived properties
+    /// below never see a null owner.
+    /// </summary>
+    public class dravivioDeviceUserDefinedEnvironment : dravivioIDeviceEnvironment
+    {
+        dravivioBike bike;
+        dravivioUser user;
+
+        public dravivioDeviceUserDefinedEnvironment(dravivioUser user, dravivioBike bike)
+        {
+            if (user == null || bike == null)
+            {
+                throw new System.InvalidOperationException("cannot create environment -> missig parameter");
+            }
+
+            this.user = user;
+            this.bike = bike;
+        }
+
+        //////////////////////////////////////////////////////////////////////////////////////////
+        // dravivioIDeviceEnvironment
+        //////////////////////////////////////////////////////////////////////////////////////////
+        public dravivioUser User { get { return user; } }
+
+        //////////////////////////////////////////////////////////////////////////////////////////
+        // dravivioIDeviceEnvironment
+        //////////////////////////////////////////////////////////////////////////////////////////
+        public dravivioBike Bike { get { return bike; } }
+        //////////////////////////////////////////////////////////////////////////////////////////
+        // dravivioIDeviceEnvironment
+        //////////////////////////////////////////////////////////////////////////////////////////
+        public double Weight { get { return user.Weight + bike.Weight; } }
+        //////////////////////////////////////////////////////////////////////////////////////////
+        // dravivioIDeviceEnvironment
+        //////////////////////////////////////////////////////////////////////////////////////////
+        public double Circumference { get { return (bike.Perimeter); } }
+        //////////////////////////////////////////////////////////////////////////////////////////
+        // dravivioIDeviceEnvironment
+        //////////////////////////////////////////////////////////////////////////////////////////
+        public double GearRatio { get { return bike.Gears.SelectedGear.GearRatio; } }
+    }
+}
