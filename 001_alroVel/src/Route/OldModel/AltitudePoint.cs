@@ -3,6 +3,13 @@ using alroVel;
 namespace alroVel.Route.OldModel
 {
     /// <summary>
+    /// Altitude point of a track
+    /// </summary>
+    public class AltitudePoint
+    {
+    }
+
+    /// <summary>
     /// Delegate for AltitudePoint
     /// </summary>
     /// <param name="p">Rised object</param>

@@ -3,6 +3,13 @@ using alroVel;
 namespace alroVel.Route.OldModel
 {
     /// <summary>
+    /// Interesting point of a track
+    /// </summary>
+    public class InterestingPoint
+    {
+    }
+
+    /// <summary>
     /// Delegate for InterestingPoint
     /// </summary>
     /// <param name="p">Rised object</param>

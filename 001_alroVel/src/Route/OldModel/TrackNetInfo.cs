@@ -1,0 +1,9 @@
+namespace alroVel.Route.OldModel
+{
+    /// <summary>
+    /// Network information of a track
+    /// </summary>
+    public class TrackNetInfo
+    {
+    }
+}

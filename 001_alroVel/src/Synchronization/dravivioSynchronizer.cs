@@ -1,0 +1,9 @@
+namespace alroVel.Synchronization
+{
+    /// <summary>
+    /// Performs the synchronization work of a dravivioISynchronizable.
+    /// </summary>
+    public class dravivioSynchronizer
+    {
+    }
+}

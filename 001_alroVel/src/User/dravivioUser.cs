@@ -1,0 +1,9 @@
+namespace alroVel.User
+{
+    /// <summary>
+    /// A user of the application.
+    /// </summary>
+    public class dravivioUser
+    {
+    }
+}
