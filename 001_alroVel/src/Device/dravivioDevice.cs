@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using alroVel.Device.Command;
-using alroVel.Device.IP.PortSharing;
 using alroVel.Device.ValueReader;
-using alroVel.Collections;
 using alroVel.Device.PedalData;
 using System.Collections.Generic;
 

@@ -6,6 +6,7 @@ using alroVel.Route.OldModel;
 
 using alroVel.Training.Member;
 using alroVel.Training.Profile;
+using alroVel.User;
 
 namespace alroVel.Training
 {
@@ -30,4 +31,29 @@ namespace alroVel.Training
     /// </summary>
     /// <param name="training">Rised dravivioTraining object</param>
     public delegate void dravivioTrainingAction(dravivioTraining training);
+
+    /// <summary>
+    /// A training of the logged user; End finishes it once and raises TrainingFinished.
+    /// </summary>
+    public class dravivioTraining
+    {
+        private dravivioWeakEvent<dravivioTrainingAction> _TrainingFinished;
+        private bool ended;
+
+        public dravivioUser Creator { get; set; }
+
+        public event dravivioTrainingAction TrainingFinished
+        {
+            add { _TrainingFinished += value; }
+            remove { _TrainingFinished -= value; }
+        }
+
+        public void End()
+        {
+            if (ended)
+                return;
+            ended = true;
+            _TrainingFinished.CallEvent(this);
+        }
+    }
 }

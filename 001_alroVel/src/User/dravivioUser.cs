@@ -5,5 +5,9 @@ namespace alroVel.User
     /// </summary>
     public class dravivioUser
     {
+        /// <summary>
+        /// Weight in kg.
+        /// </summary>
+        public double Weight { get; set; }
     }
 }

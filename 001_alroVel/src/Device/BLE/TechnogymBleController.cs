@@ -19,7 +19,7 @@ namespace alroVel.Device.BLE {
         ///     Total bike weight in kilograms.
         /// </summary>
         private double CurrentBikeWeight {
-            get { return (Settings as dravivioDeviceUserDefinedEnvironment)?.User.Bike.Weight ?? 11; }
+            get { return (Settings as dravivioDeviceUserDefinedEnvironment)?.Bike.Weight ?? 11; }
         }
 
         /// <summary>
@@ -343,7 +343,7 @@ namespace alroVel.Device.BLE {
         private bool CanSendCPCommand() {
             // Only one control point operation may be in flight; a new one waits for the echo or
             // the timeout.
-            return Device.ConnectionStatus == BleDeviceConnectionStatus.Connected && runningCPOperation == null &&
+            return Device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected && runningCPOperation == null &&
                    Device?.SupportCharacterictic(BleApi.GUID_CHAR_TECHNOGYM_ST_SIMULATION) == true;
         }
 

@@ -4,12 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using alroVel.Collections;
 using alroVel.Device.BLE;
 using alroVel.Device.Command;
 using alroVel.Threading;
 using log4net;
-using Rouvy.Ble;
+using WindowsBle;
 
 namespace alroVel.Device.WinBle
 {

@@ -5,7 +5,7 @@ using alroVel.ComponentModel;
 using alroVel.Device.BLE;
 using alroVel.Threading;
 using log4net;
-using Rouvy.Ble;
+using WindowsBle;
 
 namespace alroVel.Device.WinBle
 {

@@ -1,4 +1,3 @@
-using alroVel.Device.DeviceCapabilities;
 using alroVel.Device.ValueReader;
 
 

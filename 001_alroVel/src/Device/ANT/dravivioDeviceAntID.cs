@@ -1,0 +1,6 @@
+namespace alroVel.Device.ANT
+{
+    public class dravivioDeviceAntID : dravivioDeviceID
+    {
+    }
+}

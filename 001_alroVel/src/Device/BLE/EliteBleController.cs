@@ -1,0 +1,11 @@
+using alroVel.Device.Trainer;
+
+namespace alroVel.Device.BLE
+{
+    public class EliteBleController : BleDeviceController
+    {
+        public EliteBleController(BleDeviceBase device, dravivioTrainerType trainerType) : base(device)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace alroVel.Device.BLE
+{
+    public class KettlerBleController : BleDeviceController
+    {
+        public KettlerBleController(BleDeviceBase device) : base(device)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace alroVel.Device.BLE
+{
+    public class KickrBleController : BleDeviceController
+    {
+        public KickrBleController(BleDeviceBase device) : base(device)
+        {
+        }
+    }
+}

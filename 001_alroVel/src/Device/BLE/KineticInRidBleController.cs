@@ -1,0 +1,9 @@
+namespace alroVel.Device.BLE
+{
+    public class KineticInRidBleController : BleDeviceController
+    {
+        public KineticInRidBleController(BleDeviceBase device) : base(device)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace alroVel.Device.BLE
+{
+    public class KineticSmartBleController : BleDeviceController
+    {
+        public KineticSmartBleController(BleDeviceBase device) : base(device)
+        {
+        }
+    }
+}

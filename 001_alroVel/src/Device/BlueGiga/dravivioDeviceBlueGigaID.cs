@@ -1,0 +1,6 @@
+namespace alroVel.Device.BlueGiga
+{
+    public class dravivioDeviceBlueGigaID : dravivioDeviceID
+    {
+    }
+}

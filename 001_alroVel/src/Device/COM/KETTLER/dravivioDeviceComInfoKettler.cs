@@ -1,0 +1,6 @@
+namespace alroVel.Device.COM.KETTLER
+{
+    public class dravivioDeviceComInfoKettler : dravivioDeviceComInfo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace alroVel.Device.COM
+{
+    public class dravivioDeviceComInfo : dravivioDeviceInfo
+    {
+    }
+}

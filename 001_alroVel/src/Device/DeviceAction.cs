@@ -1,0 +1,4 @@
+namespace alroVel.Device
+{
+    public delegate void DeviceAction(dravivioDevice device);
+}

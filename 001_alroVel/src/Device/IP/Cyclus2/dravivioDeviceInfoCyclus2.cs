@@ -1,0 +1,6 @@
+namespace alroVel.Device.IP.Cyclus2
+{
+    public class dravivioDeviceInfoCyclus2 : dravivioDeviceIPInfo
+    {
+    }
+}

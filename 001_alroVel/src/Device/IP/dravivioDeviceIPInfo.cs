@@ -1,0 +1,6 @@
+namespace alroVel.Device.IP
+{
+    public class dravivioDeviceIPInfo : dravivioDeviceInfo
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace alroVel.Device
+{
+    public interface IValidatable
+    {
+        bool IsValid { get; }
+    }
+}

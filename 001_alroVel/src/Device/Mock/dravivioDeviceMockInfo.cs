@@ -1,0 +1,6 @@
+namespace alroVel.Device.Mock
+{
+    public class dravivioDeviceMockInfo : dravivioDeviceInfo
+    {
+    }
+}

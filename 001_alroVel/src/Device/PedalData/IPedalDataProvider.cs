@@ -1,0 +1,12 @@
+using alroVel.Device.Controller;
+
+namespace alroVel.Device.PedalData
+{
+    /// <summary>
+    /// A source of advanced pedal data packets.
+    /// </summary>
+    public interface IPedalDataProvider
+    {
+        event dravivioDevicePedalCheck.PedalAdvanceDataAction AdvanceDataReceived;
+    }
+}

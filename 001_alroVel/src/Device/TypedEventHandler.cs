@@ -1,0 +1,4 @@
+namespace alroVel.Device
+{
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+}

@@ -1,0 +1,8 @@
+namespace alroVel.Device
+{
+    public enum dravivioDeviceConnectionInterface
+    {
+        Unspecified,
+        WinBLE
+    }
+}

@@ -1,0 +1,9 @@
+namespace alroVel.Device
+{
+    public enum dravivioDeviceConnectionStatus
+    {
+        Disconnected,
+        Connecting,
+        Connected
+    }
+}

@@ -1,0 +1,7 @@
+namespace alroVel.Device
+{
+    public enum dravivioDeviceMainType
+    {
+        WinBLE
+    }
+}

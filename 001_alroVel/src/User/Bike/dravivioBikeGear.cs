@@ -1,0 +1,7 @@
+namespace alroVel.User.Bike
+{
+    public class dravivioBikeGear
+    {
+        public double GearRatio { get; set; }
+    }
+}
