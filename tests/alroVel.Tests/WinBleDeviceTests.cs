@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using alroVel.Device;
+using alroVel.Device.BLE;
+using alroVel.Device.WinBle;
+using WindowsBle;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    public class WinBleDeviceTests
+    {
+        static readonly Guid Heart = BleApi.GUID_CHAR_HEARTRATE_MEASUREMENT;
+        static readonly Guid Feature = BleApi.GUID_CHAR_FITNESS_MACHINE_FEATURE;
+        static readonly Guid ControlPoint = BleApi.GUID_CHAR_FITNESS_MACHINE_CONTROL_POINT;
+
+        [Fact]
+        public void ConnectsNotifiesWritesReadsAndDisconnects()
+        {
+            var peripheral = BleRig.Peripheral("FTMS bike", out var writes);
+            peripheral.AddService(BleApi.GUID_HEARTRATE).AddCharacteristic(Heart, BleCharacteristicFlags.Notify);
+            var ftms = peripheral.AddService(BleApi.GUID_FTMS);
+            ftms.AddCharacteristic(Feature, BleCharacteristicFlags.None, new byte[] { 0x02, 0x40, 0, 0, 0x08, 0x20, 0, 0 });
+            ftms.AddCharacteristic(ControlPoint, BleCharacteristicFlags.Write | BleCharacteristicFlags.Notify);
+            var unknown = new Guid("0f6e6b8e-5b2f-4f6e-9d7c-4c8f3b1a2d90");
+            peripheral.AddService(unknown).AddCharacteristic(Heart, BleCharacteristicFlags.Notify);
+
+            var info = new WinBleDeviceInfo(peripheral.DeviceId) { DeviceName = peripheral.Name };
+            var device = new WinBleDevice(info);
+            new FtmsBleController(device);
+            var received = new ConcurrentQueue<Guid>();
+            device.BleDataReceived += (d, characteristic, data) => received.Enqueue(characteristic);
+            Assert.False(device.WriteCharacteristicData(ControlPoint, new byte[] { 0 }));
+            BlePeripherals.Register(peripheral);
+
+            device.Connect();
+            BleRig.WaitFor(() => device.SupportCharacterictic(ControlPoint));
+            Assert.Equal(dravivioDeviceConnectionStatus.Connected, device.ConnectionStatus);
+            Assert.Equal(new[] { BleApi.GUID_HEARTRATE, BleApi.GUID_FTMS, unknown }, info.Services);
+            Assert.True(device.SupportCharacterictic(Feature) && device.SupportService(BleApi.GUID_FTMS) && !device.SupportService(unknown));
+
+            // Notifications of the subscribed characteristics reach the controller.
+            peripheral.Notify(Heart, new byte[] { 0, 72 });
+            Assert.Equal(72, device.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value);
+            device.ReadCharacteristicData(Feature);
+            BleRig.WaitFor(() => received.Contains(Feature));
+            Assert.True(device.WriteCharacteristicData(ControlPoint, new byte[] { 0x00 }));
+            Assert.Equal(new byte[] { 0x00 }, BleRig.NextWrite(writes));
+
+            device.Disconnect();
+            Assert.Equal(dravivioDeviceConnectionStatus.Disconnected, device.ConnectionStatus);
+            Assert.False(device.WriteCharacteristicData(ControlPoint, new byte[] { 0 }));
+            BleRig.WaitFor(() => !peripheral.IsConnected);
+            peripheral.Notify(Heart, new byte[] { 0, 80 });
+            Assert.Equal(72, device.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value);
+
+            // A peripheral going out of range disconnects the device.
+            device.Connect();
+            BleRig.WaitFor(() => device.SupportCharacterictic(ControlPoint));
+            BlePeripherals.Remove(peripheral.DeviceId);
+            Assert.Equal(dravivioDeviceConnectionStatus.Disconnected, device.ConnectionStatus);
+        }
+
+        [Fact]
+        public void PairsWithThePasskey()
+        {
+            var peripheral = BleRig.Peripheral("Kettler", out _);
+            peripheral.AddService(BleApi.GUID_HEARTRATE).AddCharacteristic(Heart, BleCharacteristicFlags.Notify);
+            peripheral.PairingKind = BleDevicePairingKinds.DisplayPin;
+            peripheral.Passkey = "123456";
+            BlePeripherals.Register(peripheral);
+
+            Func<uint, bool?> pair = passkey =>
+            {
+                bool? bonded = null;
+                var device = new WinBleDevice(new WinBleDeviceInfo(peripheral.DeviceId) { DeviceName = peripheral.Name }, true);
+                device.PairingPasskeyRequest += d => ((WinBleDevice)d).EnterPairingPasskey(passkey);
+                device.BondingFinished += (d, ok) => bonded = ok;
+                device.Connect();
+                BleRig.WaitFor(() => bonded != null);
+                return bonded;
+            };
+
+            Assert.False(pair(111111));
+            Assert.False(peripheral.IsPaired);
+            Assert.True(pair(123456));
+            Assert.True(peripheral.IsPaired);
+        }
+    }
+}
