@@ -1,3 +1,6 @@
+using alroVel.User.Subscription;
+using Newtonsoft.Json;
+
 namespace alroVel.User
 {
     /// <summary>
@@ -5,5 +8,12 @@ namespace alroVel.User
     /// </summary>
     public class dravivioUser
     {
+        public int Id { get; set; }
+
+        /// <summary>
+        /// Loaded after login; not stored with the user.
+        /// </summary>
+        [JsonIgnore]
+        public dravivioUserSubscription Subscription { get; set; }
     }
 }

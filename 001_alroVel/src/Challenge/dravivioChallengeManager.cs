@@ -1,0 +1,13 @@
+using System.IO;
+using alroVel.Synchronization;
+
+namespace alroVel.Challenge
+{
+    public abstract class dravivioChallengeManager : dravivioFileSynchronizable
+    {
+        protected dravivioChallengeManager(DirectoryInfo dataDir)
+            : base(dataDir)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace alroVel.Device.Trainer
+{
+    public class dravivioTrainerFileBasedManager : dravivioTrainerManager
+    {
+        public dravivioTrainerFileBasedManager()
+            : base(dravivioApplicationBackend.CreateDataSubdir("Trainers"))
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace alroVel.Route.RouteVideo
+{
+    public class dravivioRouteFileBasedVideoManager : dravivioRouteVideoManager
+    {
+        public dravivioRouteFileBasedVideoManager()
+            : base(dravivioApplicationBackend.CreateAppDataLocalSubdir("RouteVideos"))
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.IO;
+using alroVel.Synchronization;
+
+namespace alroVel.Tacx
+{
+    public abstract class dravivioTacxLicencesManager : dravivioFileSynchronizable
+    {
+        protected dravivioTacxLicencesManager(DirectoryInfo dataDir)
+            : base(dataDir)
+        {
+        }
+    }
+}
