@@ -1,3 +1,6 @@
+using alroVel.User.Subscription;
+using Newtonsoft.Json;
+
 namespace alroVel.User
 {
     /// <summary>
@@ -9,5 +12,13 @@ namespace alroVel.User
         /// Weight in kg.
         /// </summary>
         public double Weight { get; set; }
+
+        public int Id { get; set; }
+
+        /// <summary>
+        /// Loaded after login; not stored with the user.
+        /// </summary>
+        [JsonIgnore]
+        public dravivioUserSubscription Subscription { get; set; }
     }
 }
