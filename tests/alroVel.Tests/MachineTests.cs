@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using System.Management;
+using System.Reflection;
+using alroVel.Device;
+using alroVel.Device.WinBle;
+using WindowsBle;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    /// <summary>
+    /// Tests that change the machine (WMI repository, adapter state, device-change watcher) run one
+    /// at a time.
+    /// </summary>
+    [CollectionDefinition(nameof(MachineCollection), DisableParallelization = true)]
+    public class MachineCollection { }
+
+    [Collection(nameof(MachineCollection))]
+    public class MachineTests : IDisposable
+    {
+        public MachineTests()
+        {
+            ManagementRepository.Clear();
+        }
+
+        public void Dispose()
+        {
+            ManagementRepository.Clear();
+            BlePeripherals.AdapterState = BleState.Available;
+            dravivioApplicationBackendConfig.WinBleNotSupported = false;
+            DeviceChangeWatcher.DisposeInstance();
+        }
+
+        static ManagementObject Add(string wmiClass, params (string, object)[] properties)
+        {
+            return ManagementRepository.Add(wmiClass, properties.ToDictionary(p => p.Item1, p => p.Item2));
+        }
+
+        static string FreshFingerPrint()
+        {
+            typeof(dravivioHwFingerPrint).GetField("_fingerPrint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+            return dravivioHwFingerPrint.FingerPrint();
+        }
+
+        [Fact]
+        public void FingerPrintHashesProcessorBiosAndBoard()
+        {
+            string empty = FreshFingerPrint();
+            Assert.EndsWith("_VTWIN", empty);
+
+            Add("Win32_Processor", ("Name", "CPU 3"), ("MaxClockSpeed", 3600));
+            Add("Win32_BIOS", ("Manufacturer", "Acme"), ("SerialNumber", "B-1"));
+            var board = Add("Win32_BaseBoard", ("Model", "M1"), ("SerialNumber", "S-1"));
+            string print = FreshFingerPrint();
+            Assert.EndsWith("_VTWIN", print);
+            Assert.NotEqual(empty, print);
+            Assert.Equal(print, dravivioHwFingerPrint.FingerPrint());
+
+            ManagementRepository.Remove(board);
+            Add("Win32_BaseBoard", ("Model", "M1"), ("SerialNumber", "S-2"));
+            Assert.NotEqual(print, FreshFingerPrint());
+
+            // A unique processor id wins over its name and clock speed.
+            Add("Win32_Processor", ("UniqueId", "U-1"), ("Name", "CPU 4"));
+            string withId = FreshFingerPrint();
+            ManagementRepository.Clear();
+            Add("Win32_Processor", ("UniqueId", "U-1"));
+            Add("Win32_BIOS", ("Manufacturer", "Acme"), ("SerialNumber", "B-1"));
+            Add("Win32_BaseBoard", ("Model", "M1"), ("SerialNumber", "S-2"));
+            Assert.Equal(withId, FreshFingerPrint());
+        }
+
+        [Fact]
+        public void DeviceChangeWatcherRaisesDeviceChangedUntilDisposed()
+        {
+            Assert.Throws<NullReferenceException>(() => DeviceChangeWatcher.Instance);
+            DeviceChangeWatcher.InitInstance();
+            var watcher = DeviceChangeWatcher.Instance;
+            DeviceChangeWatcher.InitInstance();
+            Assert.Same(watcher, DeviceChangeWatcher.Instance);
+
+            int changes = 0;
+            watcher.DeviceChanged += (s, e) => changes++;
+            var usb = Add("Win32_PnPEntity", ("DeviceID", @"USB\VID_2458&PID_0001"));
+            ManagementRepository.Remove(usb);
+            Assert.Equal(2, changes);
+
+            DeviceChangeWatcher.DisposeInstance();
+            Assert.Throws<NullReferenceException>(() => DeviceChangeWatcher.Instance);
+            Add("Win32_PnPEntity", ("DeviceID", @"USB\VID_2458&PID_0002"));
+            Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void AdapterStateDrivesTheWatcher()
+        {
+            dravivioApplicationBackendConfig.WinBleNotSupported = true;
+            Assert.False(new WinBleHWController(new DeviceChangeWatcher()).IsBleSupported);
+            dravivioApplicationBackendConfig.WinBleNotSupported = false;
+
+            BlePeripherals.AdapterState = BleState.Off;
+            DeviceChangeWatcher.InitInstance();
+            var controller = new WinBleHWController();
+            Assert.True(controller.IsBleSupported);
+            BleRig.WaitFor(() => controller.BleState == BleState.Off);
+            int stateChanges = 0;
+            controller.BleStateChanged += (c, o) => stateChanges++;
+
+            var peripheral = BleRig.Peripheral("Sensor", out _);
+            BlePeripherals.Register(peripheral);
+            controller.CheckHwEnabled(true);
+            Assert.Empty(controller.Watcher.Devices);
+
+            // The Bluetooth LE enumerator appearing is a device change; after its delay the Off
+            // state is read again and overridden to Available.
+            Add("Win32_PnPEntity", ("DeviceID", @"BTH\MS_BTHLE\1"), ("Service", "BthLEEnum"));
+            BleRig.WaitFor(() => controller.BleState == BleState.Available);
+            Assert.Equal(1, stateChanges);
+            Assert.Contains(controller.Watcher.Devices, d => d.DeviceID.IDValue == peripheral.DeviceId && d.DeviceName == "Sensor");
+            Assert.StartsWith("Windows BLE: state: Available, unused devices: ", controller.GetSystemInfo());
+
+            controller.CheckHwEnabled(false);
+            Assert.Equal(0, controller.Watcher.DevicesCount);
+            controller.Dispose();
+            BlePeripherals.Remove(peripheral.DeviceId);
+        }
+
+        [Fact]
+        public void OldWinBleInfoConvertsWithTheRadioAddress()
+        {
+            var old = new dravivioDeviceWinBleInfo { DeviceName = "Trainer", DeviceID = new dravivioDeviceID(@"BluetoothLE#BluetoothLE{x}_C8FD19A2B3C4") };
+            old.SupportedServices.Add(new dravivioDeviceWinBLEService { ServiceGUID = "00001826-0000-1000-8000-00805f9b34fb" });
+            old.AddSupportedAttribute(dravivioAttribute.Power);
+
+            var none = new dravivioDeviceWinBleInfoConvertor();
+            Assert.False(none.CanConvert);
+            Assert.Null(none.Convert(old));
+
+            Add("Win32_PnPEntity", ("DeviceID", @"SWD\RADIO\BLUETOOTH_001A7DDA7113"));
+            var convertor = new dravivioDeviceWinBleInfoConvertor();
+            Assert.True(convertor.CanConvert);
+            var info = convertor.Convert(old);
+            Assert.Equal("BluetoothLE#BluetoothLE00:1a:7d:da:71:13-c8:fd:19:a2:b3:c4", info.DeviceID.IDValue);
+            Assert.Equal("Trainer", info.DeviceName);
+            Assert.Equal(new[] { new Guid("00001826-0000-1000-8000-00805f9b34fb") }, info.Services);
+            Assert.Equal(new[] { dravivioAttribute.Power }, info.SupportedAttributes.ToArray());
+        }
+    }
+}
