@@ -115,9 +115,9 @@ namespace alroVel.Tests
             // The Bluetooth LE enumerator appearing is a device change; after its delay the Off
             // state is read again and overridden to Available.
             Add("Win32_PnPEntity", ("DeviceID", @"BTH\MS_BTHLE\1"), ("Service", "BthLEEnum"));
-            BleRig.WaitFor(() => controller.BleState == BleState.Available);
+            BleRig.WaitFor(() => controller.Watcher.Devices.Any(d => d.DeviceID.IDValue == peripheral.DeviceId && d.DeviceName == "Sensor"));
+            Assert.Equal(BleState.Available, controller.BleState);
             Assert.Equal(1, stateChanges);
-            Assert.Contains(controller.Watcher.Devices, d => d.DeviceID.IDValue == peripheral.DeviceId && d.DeviceName == "Sensor");
             Assert.StartsWith("Windows BLE: state: Available, unused devices: ", controller.GetSystemInfo());
 
             controller.CheckHwEnabled(false);
