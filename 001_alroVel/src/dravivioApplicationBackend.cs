@@ -411,14 +411,14 @@ namespace alroVel
 
         internal void PublishMessage(object message)
         {
-            // While messages are held, each one is queued and also raised right away; on release
-            // every queued message is raised a second time.
+            // While messages are held, each one is only queued; PublishStartupMessages raises them.
             if (heldMessages)
             {
                 lock (holdMessages)
                 {
                     holdMessages.Add(message);
                 }
+                return;
             }
 
             // Raised on the static LastInstance's event, not this instance's.

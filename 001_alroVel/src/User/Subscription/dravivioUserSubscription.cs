@@ -32,7 +32,7 @@ namespace alroVel.User.Subscription
         {
             Type = dravivioUserSubscriptionType.Inactive;
 
-            var dir = dravivioApplicationBackendConfig.DataDir.CreateSubdirectory(Path.Combine("Users", user.Id.ToString(), "Subscription"));
+            var dir = dravivioApplicationBackend.CreateUserDataSubdir(user.Id, "Subscription");
             var file = new FileInfo(Path.Combine(dir.FullName, StorageFile));
             if (!file.Exists)
                 return;
