@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Messaging.Data
+{
+    public enum CameraDistance
+    {
+        Me,
+        Near,
+        Far
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Messaging.Data
+{
+    public enum UnitSystem
+    {
+        Metric,
+        Imperial
+    }
+}

@@ -1,0 +1,6 @@
+namespace Assets.Scripts.Riders {
+  public enum Sex {
+    Male,
+    Female
+  }
+}

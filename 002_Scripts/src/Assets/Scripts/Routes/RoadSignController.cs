@@ -1,0 +1,25 @@
+using Assets.Scripts.Trainings.Controllers;
+using UnityEngine;
+
+namespace Assets.Scripts.Routes
+{
+    /// <summary>
+    /// Road signs of an AR route, standing in roadSignLane (negative: the left side of the road).
+    /// </summary>
+    public class RoadSignController : MonoBehaviour
+    {
+        public float roadSignLane = 1f;
+
+        private RouteTrainingController trainingController;
+
+        public void Initialize(RouteTrainingController trainingController)
+        {
+            this.trainingController = trainingController;
+        }
+
+        public void SetActive(bool active)
+        {
+            gameObject.SetActive(active);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Trainings
+{
+    public enum ActivityType
+    {
+        Normal,
+        Warmup,
+        Cooldown
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Trainings
+{
+    public enum TrainingState
+    {
+        Prepared,
+        Running,
+        Paused,
+        Finished
+    }
+}

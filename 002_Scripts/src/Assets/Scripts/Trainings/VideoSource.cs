@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Trainings
+{
+    public enum VideoSource
+    {
+        None,
+        Stream,
+        Download
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for SydenorLib's Unity interop (SydenorLib.Maths): the conversion of its vectors to Unity's.
+namespace SydenorLib.Maths
+{
+    public static class UnityVectorExtensions
+    {
+        public static UnityEngine.Vector3 ToUnityVector(this Vector3d vector)
+        {
+            return new UnityEngine.Vector3((float)vector.X, (float)vector.Y, (float)vector.Z);
+        }
+    }
+}
