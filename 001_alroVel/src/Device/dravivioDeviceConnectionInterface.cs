@@ -3,6 +3,7 @@ namespace alroVel.Device
     public enum dravivioDeviceConnectionInterface
     {
         Unspecified,
-        WinBLE
+        WinBLE,
+        BlueGiga
     }
 }

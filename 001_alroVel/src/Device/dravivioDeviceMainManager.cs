@@ -31,7 +31,7 @@ namespace alroVel.Device
 
         public dravivioDeviceMainManager(dravivioDeviceMainManagerConfiguration configuration)
         {
-            NS.Utils.Preconditions.CheckArgumentNotNull(configuration, nameof(configuration));
+            Preconditions.CheckArgumentNotNull(configuration, nameof(configuration));
 
             // The conversion must run before the managers and devices are created, so the devices
             // load in their converted form.

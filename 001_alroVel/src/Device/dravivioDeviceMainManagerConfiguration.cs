@@ -2,25 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using alroVel.Api;
-using alroVel.Event;
 using alroVel.Device.BlueGiga;
-using alroVel.Settings;
 using log4net;
 using alroVel.Device.Trainer;
-using WindowsNamedPipes;
-using alroVel.Device.Trainer.Fec;
-using alroVel.Data;
 using alroVel.User;
-using alroVel.Device.Trainer.GenericTrainer;
-using alroVel.Device.Ant.Jetblack;
 using System.Management;
-using alroVel.Device.Cyclops;
-using Cyclops.Messages;
-using alroVel.Device.BleClient;
-using alroVel.AutoCallibration;
 using alroVel.Device.WinBle;
-using alroVel.Devices.Win;
-using alroVel.Devices.ExerciseDevices;
 using alroVel.Message;
 
 namespace alroVel.Device {

@@ -2,6 +2,7 @@ namespace alroVel.Device
 {
     public enum dravivioDeviceMainType
     {
-        WinBLE
+        WinBLE,
+        BlueGiga
     }
 }

@@ -446,7 +446,7 @@ namespace alroVel.Device.BlueGiga
             // radio starts scanning.
             foreach (dravivioDevice dev in GetDevices())
             {
-                if (dev.ConnectionStatus != dravivioDevice.StatusType.DISCONNECTED)
+                if (dev.ConnectionStatus != dravivioDeviceConnectionStatus.Disconnected)
                     dev.Disconnect();
             }
             // BeginScan's result replaces the flag set above, so a scan that fails to start leaves

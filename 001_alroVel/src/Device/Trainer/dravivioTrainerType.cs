@@ -9,6 +9,13 @@ namespace alroVel.Device.Trainer
 
         public string Model { get; set; }
 
+        /// <summary>
+        /// The kind of trainer, which decides how it is found and driven.
+        /// </summary>
+        public dravivioTrainerTypeClass TrainerClass { get; set; }
+
+        public string Name => Model;
+
         public string GetFullName(bool withProducer)
         {
             if (!withProducer || string.IsNullOrEmpty(Producer))
