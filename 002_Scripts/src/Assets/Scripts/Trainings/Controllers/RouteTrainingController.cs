@@ -2032,8 +2032,8 @@ namespace Assets.Scripts.Trainings.Controllers
                 var riderNear = AddGhostRider();
                 var riderFar = AddGhostRider();
 
-                riderNear.RouteDistance = MainRider.Distance + 75;
-                riderFar.RouteDistance = MainRider.Distance - 25;
+                riderNear.RouteDistance = MainRider.RouteDistance + 75;
+                riderFar.RouteDistance = MainRider.RouteDistance - 25;
 
                 var d = this.Training.TotalTime;
                 var avg = (float)samples.Average(d - 20, d);
