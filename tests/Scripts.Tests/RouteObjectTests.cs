@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Assets.Scripts.Messaging.Data;
+using RouteRide;
 using UnityEngine;
 using Xunit;
 

@@ -7,6 +7,7 @@ using Assets.Scripts.Trainings.Controllers;
 using Assets.Scripts.Trainings.Samples;
 using Assets.Scripts.Utils.Timestamp;
 using Newtonsoft.Json.Linq;
+using RouteRide;
 using UnityEngine;
 using Xunit;
 
@@ -51,7 +52,7 @@ namespace Scripts.Tests
         {
             var scene = RouteScene.Build();
             var controller = scene.Controller;
-            scene.Initialize(RouteScene.PlainRoute());
+            scene.Initialize(TestRoutes.PlainRoute());
             Assert.True(controller.Initialized);
 
             var folder = Directory.CreateTempSubdirectory().FullName;

@@ -12,15 +12,14 @@ using Assets.Scripts.Utils.VideoInterpolation;
 using UnityEngine;
 using UnityEngine.Video;
 
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
-namespace Scripts.Tests
+namespace RouteRide
 {
     /// <summary>
     /// The scene a host builds around RouteTrainingController, as Unity's scene holds it: a main
     /// camera (first, so it is Camera.main), messaging and settings, the UI container and training
-    /// pager, the video player with its interpolator, the materials, and the prefabs of the map, map
-    /// camera, road signs and rider models.
+    /// pager, the video player with its interpolator, the materials, the prefabs of the map, map
+    /// camera, road signs and rider models, and the AR objects' models in Resources. The tests build
+    /// the same scene.
     /// </summary>
     public class RouteScene
     {
@@ -28,9 +27,11 @@ namespace Scripts.Tests
         public MessagingController Messaging;
         public SettingsController Settings;
         public VideoPlayer VideoPlayer;
-        public StringWriter Messages = new StringWriter();
 
-        public static RouteScene Build()
+        /// <summary>
+        /// The messages the controller sends go to messages, one line each (a StringWriter if null).
+        /// </summary>
+        public static RouteScene Build(TextWriter messages = null)
         {
             EngineLoop.Reset();
             var scene = new RouteScene();
@@ -38,7 +39,7 @@ namespace Scripts.Tests
 
             var app = new GameObject("App");
             scene.Messaging = app.AddComponent<MessagingController>();
-            scene.Messaging.output = scene.Messages;
+            scene.Messaging.output = messages ?? new StringWriter();
             scene.Settings = app.AddComponent<SettingsController>();
 
             var video = new GameObject("Video");
@@ -67,6 +68,13 @@ namespace Scripts.Tests
             controller.malePrefab = Prefab("Male", typeof(RouteRiderController));
             controller.femalePrefab = Prefab("Female", typeof(RouteRiderController));
             controller.ghostPrefab = Prefab("Ghost", typeof(RouteRiderController));
+
+            foreach (var path in new[] { "Models/Gate/SplitGate", "Models/Gate/FinishGate", "Models/Barricade/Barricade" })
+            {
+                var model = new GameObject(Path.GetFileName(path));
+                model.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+                Resources.Register(path, model);
+            }
             return scene;
         }
 
@@ -77,23 +85,6 @@ namespace Scripts.Tests
                 typeof(GameObject).GetMethod("AddComponent").MakeGenericMethod(type).Invoke(gameObject, null);
             EngineLoop.MakePrefab(gameObject);
             return gameObject;
-        }
-
-        /// <summary>
-        /// A flat route of the given length, without video.
-        /// </summary>
-        public static SetRouteData PlainRoute(float length = 5000)
-        {
-            return new SetRouteData
-            {
-                routeId = 12,
-                title = "Flat",
-                points = new[]
-                {
-                    new RoutePoint { distance = 0, latitude = 49.0, longitude = 16.0, altitude = 200 },
-                    new RoutePoint { distance = length, latitude = 49.0, longitude = 16.1, altitude = 200 },
-                },
-            };
         }
 
         /// <summary>
