@@ -54,7 +54,7 @@ namespace alroVel.Synchronization
             {
                 var isEqual = equalPredicate(item);
                 bool found = false;
-                foreach (var existing in list.ToList())
+                foreach (var existing in list)
                 {
                     if (isEqual(existing))
                     {
