@@ -87,8 +87,6 @@ public class Route : MonoBehaviour
         points = data.points ?? new RoutePoint[0];
         videoPoints = data.videoPoints ?? new VideoPoint[0];
         Length = points.Length > 0 ? points[points.Length - 1].distance : 0;
-        if (data.videoFps > 0)
-            VideoFps = data.videoFps;
 
         if (IsAR)
         {

@@ -8,6 +8,8 @@ using alroVel.Device.BLE;
 using alroVel.Device.Command;
 using alroVel.Device.Trainer;
 using alroVel.Device.WinBle;
+using alroVel.User;
+using alroVel.User.Bike;
 using WindowsBle;
 
 // The backend keeps its data in a temp folder and is started as the application starts it.
@@ -44,6 +46,8 @@ var configuration = new dravivioDeviceMainManagerConfiguration
 configuration.Devices.Add(new WinBleDeviceInfo(peripheral.DeviceId) { DeviceName = peripheral.Name, DeviceTypeHint = WinBleDeviceType.TechnoGym });
 var manager = new dravivioDeviceMainManager(configuration);
 manager.Initialized = true;
+// The rider's weight and bike, as the application sets them: the slope message carries their 90 + 10 kg.
+manager.Settings = new dravivioDeviceUserDefinedEnvironment(new dravivioUser { Weight = 90 }, new dravivioBike { Weight = 10 });
 
 var trainer = manager.Trainer.ResistanceControllerDevice;
 trainer.Connect();

@@ -41,7 +41,6 @@ namespace RouteRide
             var scene = RouteScene.Build(Console.Out);
             var controller = scene.Controller;
             controller.showGhostRiders = args.Contains("--ghosts");
-            scene.VideoPlayer.frameRate = data.videoFps > 0 ? data.videoFps : 29.97f;
             if (!scene.Initialize(data) || !controller.Initialized)
             {
                 Console.WriteLine("route not initialized: " + controller.uiContainer.ErrorDialogText);
@@ -70,11 +69,16 @@ namespace RouteRide
             var main = controller.MainRider;
             var clock = Stopwatch.StartNew();
             var nextReport = 0f;
+            var nextPower = Time.time;
             while (!main.IsAtFinish && controller.Training.RunningTime < TimeLimit)
             {
-                // The power meters' readings, as the desktop app passes them on.
-                foreach (var (rider, watts) in riders)
-                    controller.UpdateRealRider(rider.ID, new[] { new Sample(SampleType.Power, watts, VTTimestamp.Now) });
+                // The power meters' readings, once a second, as the desktop app passes them on.
+                if (Time.time >= nextPower)
+                {
+                    nextPower += 1;
+                    foreach (var (rider, watts) in riders)
+                        controller.UpdateRealRider(rider.ID, new[] { new Sample(SampleType.Power, watts, VTTimestamp.Now) });
+                }
                 EngineLoop.RunFrame(FrameTime);
 
                 var time = (float)controller.Training.RunningTime;

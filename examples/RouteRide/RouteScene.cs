@@ -46,6 +46,7 @@ namespace RouteRide
             scene.VideoPlayer = video.AddComponent<VideoPlayer>();
             scene.VideoPlayer.width = 1688;
             scene.VideoPlayer.height = 720;
+            scene.VideoPlayer.frameRate = 29.97f;
             var interpolator = video.AddComponent<VideoInterpolator>();
             interpolator.videoPlayer = scene.VideoPlayer;
             interpolator.enabled = false;

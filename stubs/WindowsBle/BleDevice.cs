@@ -53,7 +53,9 @@ namespace WindowsBle
             var args = new BleDevicePairingRequestedEventArgs(peripheral.PairingKind);
             await Task.Run(() => handler(this, args));
 
-            bool paired = args.Accepted && (peripheral.PairingKind != BleDevicePairingKinds.DisplayPin || args.Pin == peripheral.Passkey);
+            // A passkey is a number: 048213 is entered as 48213.
+            bool paired = args.Accepted && (peripheral.PairingKind != BleDevicePairingKinds.DisplayPin
+                || uint.TryParse(args.Pin, out uint pin) && uint.TryParse(peripheral.Passkey, out uint passkey) && pin == passkey);
             if (paired)
                 peripheral.IsPaired = true;
             return paired;

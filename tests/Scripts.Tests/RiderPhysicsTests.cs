@@ -186,11 +186,9 @@ namespace Scripts.Tests
                     new VideoPoint { frame = 400, distance = 150 },
                     new VideoPoint { frame = 500, distance = 300 },
                 },
-                videoFps = 25,
             });
             Assert.Equal(42, route.ID);
             Assert.Equal(300f, route.Length);
-            Assert.Equal(25f, route.VideoFps);
 
             Assert.Equal(0.1f, route.GetSlope(50), 5);
             Assert.Equal(-0.05f, route.GetSlope(150), 5);
@@ -214,11 +212,11 @@ namespace Scripts.Tests
             Assert.Equal(150f, route.GetDistanceForFrame(350), 3);
             Assert.Equal(300f, route.GetDistanceForFrame(900), 3);
 
-            // 0.5 m a frame at 25 fps is 12.5 m/s; a standing video has speed 0.
-            Assert.Equal(12.5f, route.AverageVideoSpeed(0, 300), 3);
-            Assert.Equal(12.5f, route.AverageVideoSpeed(100, 100), 3);
+            // 0.5 m a frame at 29.97 fps is 14.985 m/s; a standing video has speed 0.
+            Assert.Equal(14.985f, route.AverageVideoSpeed(0, 300), 3);
+            Assert.Equal(14.985f, route.AverageVideoSpeed(100, 100), 3);
             Assert.Equal(0f, route.AverageVideoSpeed(310, 390), 3);
-            Assert.Equal(37.5f, route.AverageVideoSpeed(400, 500), 3);
+            Assert.Equal(44.955f, route.AverageVideoSpeed(400, 500), 3);
         }
     }
 }

@@ -40,13 +40,11 @@ namespace Scripts.Tests
             var aside = Place(300, -1, 600);
             var near = Place(300, -1, 0);
 
-            scene.VideoPlayer.frameRate = 30;
             scene.Initialize(new SetRouteData
             {
                 points = new[] { new RoutePoint(), new RoutePoint { distance = 3500 } },
                 videoPoints = new[] { new VideoPoint { frame = 0, distance = 0 }, new VideoPoint { frame = 7000, distance = 3500 } },
                 videoUrl = "ride.mp4",
-                videoFps = 30,
             });
             Assert.True(controller.Initialized);
             Assert.True(controller.IsAR);
@@ -58,7 +56,7 @@ namespace Scripts.Tests
             var renderer = gate.GetComponent<MeshRenderer>();
             void Frames(float videoFrame)
             {
-                scene.VideoPlayer.time = videoFrame / 30.0;
+                scene.VideoPlayer.time = videoFrame / 29.97;
                 for (var i = 0; i < 10; i++)
                     EngineLoop.RunFrame(0.1f);
                 Assert.Equal(videoFrame, controller.VideoFrame, 3);

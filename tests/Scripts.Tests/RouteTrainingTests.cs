@@ -141,7 +141,7 @@ namespace Scripts.Tests
             var route = controller.Route;
             Assert.True(controller.Initialized && controller.IsAR);
             Assert.Equal(900, route.cameraPositions.Length);
-            Assert.Equal((2, 1.5f, 0.9f, true, 30f), (route.frameOffset, route.routeYOffset, route.RiderScale, route.LeftHanded, route.VideoFps));
+            Assert.Equal((2, 1.5f, 0.9f, true, 29.97f), (route.frameOffset, route.routeYOffset, route.RiderScale, route.LeftHanded, route.VideoFps));
             Assert.Equal(-1, UnityEngine.Object.FindObjectOfType<RoadSignController>().roadSignLane);
             var road = route.GetComponentsInChildren<MeshRenderer>().Single(r => r.name == "Trajectory");
             Assert.Same(controller.zDepthShadowsMaterial, road.sharedMaterial);
@@ -326,13 +326,13 @@ namespace Scripts.Tests
             controller.StartRide();
 
             // Far from the rider the video seeks to the camera's distance, 6 m behind the rider
-            // (3 frames a metre, 30 fps); while its speed is 0 it stays paused.
+            // (3 frames a metre, 29.97 fps); while its speed is 0 it stays paused.
             Ride(controller, 200, () => false, 1);
-            Assert.Equal(Math.Floor(3 * (rider.RouteDistance - 6)) / 30, video.time, 5);
+            Assert.Equal(Math.Floor(3 * (rider.RouteDistance - 6)) / 29.97, video.time, 5);
             Assert.False(video.isPlaying);
             Ride(controller, 200, () => false, 1);
             var frame = controller.VideoFrame;
-            Assert.Equal(video.time * 30, frame, 3);
+            Assert.Equal(video.time * 29.97, frame, 3);
 
             // No second seek within 5 s.
             var distance = rider.RouteDistance;
@@ -345,7 +345,7 @@ namespace Scripts.Tests
             Thread.Sleep(120);
             Ride(controller, 200, () => false, 1);
             Assert.True(video.isPlaying);
-            Assert.Equal(rider.Speed / 10 + (3 * (rider.RouteDistance - 6) - controller.CameraFrame) / 60, video.playbackSpeed, 4);
+            Assert.Equal(rider.Speed / 9.99f + (3 * (rider.RouteDistance - 6) - controller.CameraFrame) / (2 * 29.97f), video.playbackSpeed, 4);
 
             controller.PauseRide();
             EngineLoop.RunFrame(0.5f);

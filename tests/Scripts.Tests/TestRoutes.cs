@@ -29,14 +29,13 @@ namespace Scripts.Tests
         }
 
         /// <summary>
-        /// A flat route with a video of 30 fps that covers 10 m/s (3 frames a metre).
+        /// A flat route with a video of 3 frames a metre (9.99 m/s at 29.97 fps).
         /// </summary>
         public static SetRouteData VideoRoute(float length = 1000)
         {
             var data = PlainRoute(length);
             data.videoPoints = new[] { new VideoPoint(), new VideoPoint { frame = 3 * length, distance = length } };
             data.videoUrl = "ride.mp4";
-            data.videoFps = 30;
             return data;
         }
 

@@ -112,6 +112,14 @@ namespace Scripts.Tests
             Ride(controller, shortRider, 30);
             controller.FinishRide();
             Assert.False(File.Exists(shortFile));
+
+            // Reset starts the backup interval again: the next training's first backup comes past 30 s.
+            controller.Reset();
+            var nextRider = new RouteRealRider(new AddRiderData { userId = 10, weight = 70, bikeWeight = 8, mainTrainingFilePath = shortFile });
+            Assert.True(controller.AddRealRider(nextRider));
+            controller.StartRide();
+            Ride(controller, nextRider, 31);
+            Assert.InRange((double)ReadActivity(shortFile)["movingTime"], 30, 31);
             Directory.Delete(folder, true);
         }
     }

@@ -68,17 +68,24 @@ namespace alroVel.Tests
             Assert.Same(type, manager.Trainer.TrainerType);
             var sensorDevice = (dravivioDeviceBlueGiga)manager.BlueGiga.Devices.Single();
             manager.Initialized = true;
+            // The environment set on the main manager reaches the devices it already holds.
+            var environment = new dravivioDeviceManualEnvironment(80, 2.3, 1);
+            manager.Settings = environment;
+            Assert.All(manager.Devices, d => Assert.Same(environment, d.Settings));
             int finished = 0;
             manager.DeviceDiscoverFinished += m => finished++;
 
-            // Windows BLE scans, and types what it hears by its services.
+            // Windows BLE scans, and types what it hears by its services; only a fitting one stands
+            // for the trainer scanned for.
             var kickr = Registered("Kickr", BleApi.GUID_KICKER);
+            var bike = Registered("FTMS bike", BleApi.GUID_FTMS);
             var wahoo = BlueGigaTests.Type(WAHOO_SMART1);
             Assert.True(manager.ScanForNewDevices(wahoo));
             Assert.True(manager.ScanInProgress && !manager.BlueGiga.ScanInProgress);
-            BleRig.WaitFor(() => manager.DiscoveredDevices.Any(i => i.DeviceID.IDValue == kickr.DeviceId));
-            var found = (WinBleDeviceInfo)manager.DiscoveredDevices.Single(i => i.DeviceID.IDValue == kickr.DeviceId);
-            Assert.Equal((WinBleDeviceType.WahooKickr, wahoo), (found.DeviceTypeHint, found.RepresentedTrainerInfo));
+            WinBleDeviceInfo Found(BlePeripheral peripheral) => (WinBleDeviceInfo)manager.DiscoveredDevices.SingleOrDefault(i => i.DeviceID.IDValue == peripheral.DeviceId);
+            BleRig.WaitFor(() => Found(kickr) != null && Found(bike) != null);
+            Assert.Equal((WinBleDeviceType.WahooKickr, wahoo), (Found(kickr).DeviceTypeHint, Found(kickr).RepresentedTrainerInfo));
+            Assert.Equal((WinBleDeviceType.FTMS, null), (Found(bike).DeviceTypeHint, Found(bike).RepresentedTrainerInfo));
             manager.StopScanningDevices();
             Assert.Equal(1, finished);
 

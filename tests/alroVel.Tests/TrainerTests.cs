@@ -89,9 +89,9 @@ namespace alroVel.Tests
 
             peripheral.Notify(Sim, new byte[] { 0xE9, 0x01, 55, 0 });
             device.Settings = new dravivioDeviceUserDefinedEnvironment(new dravivioUser { Weight = 70 }, new dravivioBike { Weight = 9 });
-            BleRig.Run(device, SetSlope, -2f);
+            BleRig.Run(device, SetSlope, -4.2f);
             data();
-            Assert.Equal(new byte[] { 0xE9, 0x01, 0xEC, 0xFF, 0x16, 0x03, 4, 52, 0 }, BleRig.NextWrite(writes));
+            Assert.Equal(new byte[] { 0xE9, 0x01, 0xD6, 0xFF, 0x16, 0x03, 4, 52, 0 }, BleRig.NextWrite(writes));
         }
 
         [Fact]

@@ -68,23 +68,26 @@ namespace alroVel.Tests
             var peripheral = BleRig.Peripheral("Kettler", out _);
             peripheral.AddService(BleApi.GUID_HEARTRATE).AddCharacteristic(Heart, BleCharacteristicFlags.Notify);
             peripheral.PairingKind = BleDevicePairingKinds.DisplayPin;
-            peripheral.Passkey = "123456";
+            peripheral.Passkey = "048213";
             BlePeripherals.Register(peripheral);
 
-            Func<uint, bool?> pair = passkey =>
-            {
-                bool? bonded = null;
-                var device = new WinBleDevice(new WinBleDeviceInfo(peripheral.DeviceId) { DeviceName = peripheral.Name }, true);
-                device.PairingPasskeyRequest += d => ((WinBleDevice)d).EnterPairingPasskey(passkey);
-                device.BondingFinished += (d, ok) => bonded = ok;
-                device.Connect();
-                BleRig.WaitFor(() => bonded != null);
-                return bonded;
-            };
-
-            Assert.False(pair(111111));
+            uint passkey = 111111;
+            bool? bonded = null;
+            var device = new WinBleDevice(new WinBleDeviceInfo(peripheral.DeviceId) { DeviceName = peripheral.Name }, true);
+            device.PairingPasskeyRequest += d => ((WinBleDevice)d).EnterPairingPasskey(passkey);
+            device.BondingFinished += (d, ok) => bonded = ok;
+            device.Connect();
+            BleRig.WaitFor(() => bonded != null);
+            Assert.False(bonded);
             Assert.False(peripheral.IsPaired);
-            Assert.True(pair(123456));
+
+            // A failed pairing leaves the device disconnected, so it can try again.
+            BleRig.WaitFor(() => device.ConnectionStatus == dravivioDeviceConnectionStatus.Disconnected);
+            passkey = 48213;
+            bonded = null;
+            device.Connect();
+            BleRig.WaitFor(() => bonded != null && device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected);
+            Assert.True(bonded);
             Assert.True(peripheral.IsPaired);
         }
     }

@@ -73,11 +73,20 @@ namespace alroVel.Device
         }
 
         /// <summary>
-        /// The environment handed to every device added from then on.
+        /// The environment handed to the sub-managers, to each device that has none yet and to
+        /// every device added from then on.
         /// </summary>
         public dravivioIDeviceEnvironment Settings
         {
-            set { settings = value; }
+            set
+            {
+                settings = value;
+                foreach (var manager in SubManagers)
+                    manager.Settings = value;
+                foreach (var dev in internalDeviceList.ToArray())
+                    if (dev.Settings == null)
+                        dev.Settings = value;
+            }
         }
 
         /// <summary>

@@ -166,7 +166,7 @@ namespace alroVel.Device.BLE {
         /// <returns>Result of previous operation.</returns>
         private static short RawSlope(double slope) {
             // Slope is sent in tenths of a percent: 5.5% gives 55, -3.2% gives -32.
-            return (short) MathHelper.Clamp(slope * 10, short.MinValue, short.MaxValue);
+            return (short) Math.Round(MathHelper.Clamp(slope * 10, short.MinValue, short.MaxValue));
         }
 
         /// <summary>

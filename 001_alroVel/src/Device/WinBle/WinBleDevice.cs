@@ -372,7 +372,6 @@ namespace alroVel.Device.WinBle
             {
                 newDev.PairingRequested += BleDevice_PairingRequested;
 
-                // A failed pairing releases the device without changing status here.
                 bool bonded = await newDev.PairAsync();
 
                 IsBonded = bonded;
@@ -382,6 +381,7 @@ namespace alroVel.Device.WinBle
                 {
                     log.Warn($"Pairing of BLE device failed: {deviceName}");
                     BleDevice.DisposeImmediatelly(ref newDev);
+                    SetConnectionStatus(dravivioDeviceConnectionStatus.Disconnected);
                     return;
                 }
             }

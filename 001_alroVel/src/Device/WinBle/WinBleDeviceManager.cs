@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using alroVel.Device.BLE;
 using alroVel.Device.Trainer;
@@ -29,6 +30,29 @@ namespace alroVel.Device.WinBle
             (BleApi.GUID_ELITE_TRAINER, WinBleDeviceType.EliteTrainer),
             (BleApi.GUID_TACX_FEC, WinBleDeviceType.TacxTrainer),
             (BleApi.GUID_TACX_VORTEX, WinBleDeviceType.TacxTrainer)
+        };
+
+        /// <summary>
+        /// The type hints that fit each trainer class, as the BlueGiga scan filters and
+        /// controllers take them.
+        /// </summary>
+        private static readonly Dictionary<dravivioTrainerTypeClass, WinBleDeviceType[]> trainerHints = new Dictionary<dravivioTrainerTypeClass, WinBleDeviceType[]>
+        {
+            [dravivioTrainerTypeClass.BKOOL_SMART] = new[] { WinBleDeviceType.Bkool },
+            [dravivioTrainerTypeClass.JETBLACK_SMART] = new[] { WinBleDeviceType.JetBlack },
+            [dravivioTrainerTypeClass.ELITE_POWER1] = new[] { WinBleDeviceType.EliteTrainer, WinBleDeviceType.FTMS },
+            [dravivioTrainerTypeClass.ELITE_SMART1] = new[] { WinBleDeviceType.EliteTrainer },
+            [dravivioTrainerTypeClass.CYCLEOPS_POWERBEAM] = new[] { WinBleDeviceType.CycleOpsPowerBeam, WinBleDeviceType.CycleOpsMagnusOrHammer },
+            [dravivioTrainerTypeClass.CYCLEOPS_HAMMERMAGNUS] = new[] { WinBleDeviceType.CycleOpsPowerBeam, WinBleDeviceType.CycleOpsMagnusOrHammer },
+            [dravivioTrainerTypeClass.CYCLEOPS_PHANTOM5] = new[] { WinBleDeviceType.CycleOpsPowerBeam, WinBleDeviceType.CycleOpsPhantom5 },
+            [dravivioTrainerTypeClass.SRM_TRAINER] = new[] { WinBleDeviceType.SRMTrainer },
+            [dravivioTrainerTypeClass.WAHOO_SMART1] = new[] { WinBleDeviceType.WahooKickr },
+            [dravivioTrainerTypeClass.TACX_SMART1] = new[] { WinBleDeviceType.TacxTrainer },
+            [dravivioTrainerTypeClass.KINETIC_INRIDE] = new[] { WinBleDeviceType.KineticInRide, WinBleDeviceType.FTMS },
+            [dravivioTrainerTypeClass.KINETIC_SMART] = new[] { WinBleDeviceType.KineticSmart, WinBleDeviceType.KineticInRide },
+            [dravivioTrainerTypeClass.KETTLER_BLE] = new[] { WinBleDeviceType.Kettler },
+            [dravivioTrainerTypeClass.FTMS_SMART] = new[] { WinBleDeviceType.FTMS },
+            [dravivioTrainerTypeClass.TECHNOGYM] = new[] { WinBleDeviceType.TechnoGym },
         };
 
         private readonly WinBleHWController hw;
@@ -134,8 +158,8 @@ namespace alroVel.Device.WinBle
 
         /// <summary>
         /// While scanning, a device heard is reported with the type hint of its services (the
-        /// remote control by its name); one with a trainer's hint stands for the trainer type
-        /// scanned for.
+        /// remote control by its name); one whose hint fits the trainer class scanned for stands for
+        /// that trainer type.
         /// </summary>
         private void Watcher_DeviceFound(WinBleDeviceInfo info)
         {
@@ -153,7 +177,7 @@ namespace alroVel.Device.WinBle
                 info.DeviceTypeHint = serviceHints.FirstOrDefault(h => info.Services.Contains(h.Service)).Hint;
             }
 
-            bool trainer = info.DeviceTypeHint != WinBleDeviceType.General && info.DeviceTypeHint != WinBleDeviceType.OSyncRemoteControl;
+            bool trainer = discoverTrainerType != null && trainerHints.TryGetValue(discoverTrainerType.TrainerClass, out var hints) && hints.Contains(info.DeviceTypeHint);
             AddDiscoveredItem(info, trainer ? discoverTrainerType : null);
         }
     }

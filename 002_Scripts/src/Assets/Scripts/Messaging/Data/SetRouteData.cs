@@ -17,10 +17,6 @@ namespace Assets.Scripts.Messaging.Data
 
         public VideoPoint[] videoPoints;
         public string videoUrl;
-        /// <summary>
-        /// Frames per second of the video; 0 keeps the route's own.
-        /// </summary>
-        public float videoFps;
         public bool useOpticalFlow;
         /// <summary>
         /// Asset bundle holding the route scene, or AR data file.

@@ -120,8 +120,9 @@ namespace Assets.Scripts.Trainings.Controllers
         public virtual void Reset()
         {
             // Replaces the Training before removing riders; every rider is disposed and none stays
-            // main.
+            // main. The backup interval starts again with the new Training.
             this.Training = new Training();
+            lastSaveActivityRunningTime = 0;
             RemoveRealRiders();
             MainRider = null;
         }
