@@ -1,4 +1,4 @@
-// Stands in for the BlueGiga USB BLE dongle and its driver. The dongle is plugged in; its radio
+// Stand-in for the BlueGiga USB BLE dongle and its driver: the dongle is plugged in; its radio
 // reaches the simulated peripherals in range of the WindowsBle stand-in (BlePeripherals), the
 // same ones the Windows BLE stack sees.
 using System;

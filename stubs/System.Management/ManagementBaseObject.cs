@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): a WMI object and its properties.
+// Stand-in for Windows Management Instrumentation (WMI): a WMI object and its properties.
 using System.Collections.Generic;
 
 namespace System.Management

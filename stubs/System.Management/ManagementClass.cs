@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): a WMI class and its instances.
+// Stand-in for Windows Management Instrumentation (WMI): a WMI class and its instances.
 namespace System.Management
 {
     public class ManagementClass

@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): a watcher of WMI events.
+// Stand-in for Windows Management Instrumentation (WMI): a watcher of WMI events.
 namespace System.Management
 {
     /// <summary>

@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): an instance of a WMI class.
+// Stand-in for Windows Management Instrumentation (WMI): an instance of a WMI class.
 using System.Collections.Generic;
 
 namespace System.Management

@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): the objects a query or class returned.
+// Stand-in for Windows Management Instrumentation (WMI): the objects a query or class returned.
 using System.Collections;
 using System.Collections.Generic;
 

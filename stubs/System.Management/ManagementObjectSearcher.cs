@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): a WQL data query.
+// Stand-in for Windows Management Instrumentation (WMI): a WQL data query.
 namespace System.Management
 {
     public class ManagementObjectSearcher : IDisposable

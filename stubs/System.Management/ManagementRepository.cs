@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): the repository of the objects a
+// Stand-in for Windows Management Instrumentation (WMI): the repository of the objects a
 // Windows machine would have, filled by the caller.
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace System.Management
 
         // SELECT <properties> FROM <class> [WHERE <property> = '<value>' | <property> LIKE '<pattern>']
         static readonly Regex query = new Regex(
-            @"^\s*SELECT\s+(?<select>.+?)\s+FROM\s+(?<class>\w+)(\s+WHERE\s+(?<prop>\w+)\s*(?<op>=|LIKE\b)\s*'(?<value>(\\.|[^'\\])*)')?\s*$",
+            @"^\s*SELECT\s+.+?\s+FROM\s+(?<class>\w+)(\s+WHERE\s+(?<prop>\w+)\s*(?<op>=|LIKE\b)\s*'(?<value>(\\.|[^'\\])*)')?\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         public static ManagementObject Add(string className, IDictionary<string, object> properties)
@@ -60,8 +60,8 @@ namespace System.Management
         }
 
         /// <summary>
-        /// Answers a WQL data query; string comparisons are case-insensitive as in WQL, and LIKE
-        /// takes the % and _ wildcards.
+        /// Answers a WQL data query with whole objects; string comparisons are case-insensitive as
+        /// in WQL, and LIKE takes the % and _ wildcards.
         /// </summary>
         internal static List<ManagementBaseObject> Select(string wql)
         {
@@ -82,13 +82,7 @@ namespace System.Management
                 result = result.Where(o => o[prop] != null && matches(o[prop].ToString())).ToList();
             }
 
-            var select = m.Groups["select"].Value.Trim();
-            if (select == "*")
-                return result;
-
-            var names = select.Split(',').Select(n => n.Trim()).ToList();
-            return result.Select(o => (ManagementBaseObject)new ManagementObject(o.ClassName,
-                o.Values.Where(p => names.Contains(p.Key, StringComparer.OrdinalIgnoreCase)).ToDictionary(p => p.Key, p => p.Value))).ToList();
+            return result;
         }
 
         internal static string EventClass(string wql)

@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): the properties of a WMI object.
+// Stand-in for Windows Management Instrumentation (WMI): the properties of a WMI object.
 namespace System.Management
 {
     public class PropertyDataCollection

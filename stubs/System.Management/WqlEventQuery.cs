@@ -1,4 +1,4 @@
-// Stands in for Windows Management Instrumentation (WMI): a WQL event query.
+// Stand-in for Windows Management Instrumentation (WMI): a WQL event query.
 namespace System.Management
 {
     public class WqlEventQuery

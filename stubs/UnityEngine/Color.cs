@@ -11,11 +11,6 @@ namespace UnityEngine
         public float b;
         public float a;
 
-        public Color(float r, float g, float b)
-            : this(r, g, b, 1f)
-        {
-        }
-
         public Color(float r, float g, float b, float a)
         {
             this.r = r;

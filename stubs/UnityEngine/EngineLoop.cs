@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine). Host side, not part of Unity's API: the scene's objects
+// Stand-in for the Unity engine (UnityEngine): EngineLoop (not Unity's API), the scene's objects
 // and the frame loop a host program drives. Start, Update, LateUpdate and OnDestroy are the scripts'
 // own methods, found by name as the engine does. As in Unity, an exception thrown by one of them or by
 // a coroutine is logged (Debug.LogException) and the frame goes on.

@@ -31,11 +31,6 @@ namespace UnityEngine
         }
 
         // The rotation that looks along forward with its up as close to upwards as it can.
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
-        }
-
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             var f = forward.normalized;

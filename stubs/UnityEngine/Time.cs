@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Time; EngineLoop.RunFrame sets the frame's deltaTime and
+// Stand-in for the Unity engine (UnityEngine): Time. EngineLoop.RunFrame sets the frame's deltaTime and
 // adds it to time, the seconds since the start.
 namespace UnityEngine
 {

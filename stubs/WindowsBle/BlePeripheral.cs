@@ -51,16 +51,6 @@ namespace WindowsBle
 
         public bool InRange => BlePeripherals.Find(DeviceId) == this;
 
-        /// <summary>Whether any central of the Windows stack holds a connection to it.</summary>
-        public bool IsConnected
-        {
-            get
-            {
-                lock (connections)
-                    return connections.Count > 0;
-            }
-        }
-
         /// <summary>Called with each write that reaches the peripheral; it may answer by Notify.</summary>
         public Action<BlePeripheralCharacteristic, byte[]> WriteHandler { get; set; }
 

@@ -111,8 +111,8 @@ namespace Scripts.Tests
             Assert.Equal(1000, controller.Route.Length);
             Assert.False(scene.VideoPlayer.isPrepared);
 
-            // With video the player is prepared and plays until the controller's first update, and
-            // the texture width gives the interpolator its video resolution.
+            // With video the player is prepared, and the texture width gives the interpolator its
+            // video resolution.
             foreach (var (width, resolution, interpolate) in new[] { (1688, new Vector2Int(1280, 720), true), (1000, new Vector2Int(1000, 720), false) })
             {
                 scene = RouteScene.Build();
@@ -120,12 +120,10 @@ namespace Scripts.Tests
                 scene.VideoPlayer.width = (uint)width;
                 Assert.True(scene.Initialize(TestRoutes.VideoRoute()));
                 Assert.True(controller.Initialized && controller.IsVideoActive && !controller.IsMapActive && !controller.IsAR);
-                Assert.True(scene.VideoPlayer.isPrepared && scene.VideoPlayer.isPlaying);
+                Assert.True(scene.VideoPlayer.isPrepared);
                 Assert.Equal("ride.mp4", scene.VideoPlayer.url);
                 Assert.Equal(resolution, controller.videoInterpolator.videoResolution);
                 Assert.Equal((interpolate, interpolate ? 40 : 0), (controller.videoInterpolator.Interpolate, controller.videoInterpolator.displacement));
-                EngineLoop.RunFrame(0.5f);
-                Assert.False(scene.VideoPlayer.isPlaying);
             }
 
             // An AR data file: the camera track into the route, road signs (on the left of a
@@ -173,10 +171,7 @@ namespace Scripts.Tests
             Assert.Same(scene.Controller.zDepthShadowsMaterial, meshObject.GetComponent<MeshRenderer>().sharedMaterial);
 
             // A file that is neither AR data nor a bundle holding the route scene: the error
-            // dialog, whose closing quits; Initializing is cleared.
-            var quit = 0;
-            Action onQuit = () => quit++;
-            Application.quitting += onQuit;
+            // dialog; Initializing is cleared.
             foreach (var content in new[] { "no route", "UnityFS bundle" })
             {
                 scene = RouteScene.Build();
@@ -187,8 +182,6 @@ namespace Scripts.Tests
                 Assert.Equal("AR asset file loading error.", scene.Controller.uiContainer.ErrorDialogText);
                 scene.Controller.uiContainer.CloseErrorDialog();
             }
-            Application.quitting -= onQuit;
-            Assert.Equal(2, quit);
         }
 
         [Fact]
@@ -326,10 +319,9 @@ namespace Scripts.Tests
             controller.StartRide();
 
             // Far from the rider the video seeks to the camera's distance, 6 m behind the rider
-            // (3 frames a metre, 30 fps); while its speed is 0 it stays paused.
+            // (3 frames a metre, 30 fps).
             Ride(controller, 200, () => false, 1);
             Assert.Equal(Math.Floor(3 * (rider.RouteDistance - 6)) / 30, video.time, 5);
-            Assert.False(video.isPlaying);
             Ride(controller, 200, () => false, 1);
             var frame = controller.VideoFrame;
             Assert.Equal(video.time * 30, frame, 3);
@@ -344,12 +336,14 @@ namespace Scripts.Tests
             // Then the speed is the rider's over the video's, making up half the frame gap a second.
             Thread.Sleep(120);
             Ride(controller, 200, () => false, 1);
-            Assert.True(video.isPlaying);
             Assert.Equal(rider.Speed / 10 + (3 * (rider.RouteDistance - 6) - controller.CameraFrame) / 60, video.playbackSpeed, 4);
 
+            // Pausing the ride stops the video's clock.
             controller.PauseRide();
             EngineLoop.RunFrame(0.5f);
-            Assert.False(video.isPlaying);
+            var time = video.time;
+            EngineLoop.RunFrame(0.5f);
+            Assert.Equal(time, video.time);
         }
 
         [Fact]

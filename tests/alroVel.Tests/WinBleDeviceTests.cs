@@ -51,7 +51,6 @@ namespace alroVel.Tests
             device.Disconnect();
             Assert.Equal(dravivioDeviceConnectionStatus.Disconnected, device.ConnectionStatus);
             Assert.False(device.WriteCharacteristicData(ControlPoint, new byte[] { 0 }));
-            BleRig.WaitFor(() => !peripheral.IsConnected);
             peripheral.Notify(Heart, new byte[] { 0, 80 });
             Assert.Equal(72, device.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value);
 

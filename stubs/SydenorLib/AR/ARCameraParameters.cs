@@ -1,4 +1,4 @@
-// Stand-in for SydenorLib.AR's camera intrinsics of a route segment.
+// Stand-in for SydenorLib.AR.ARCameraParameters: camera intrinsics of a route segment.
 namespace SydenorLib.AR
 {
     /// <summary>

@@ -45,7 +45,6 @@ namespace SydenorLib.AR
             mesh.vertices = vertices.ToArray();
             mesh.uv2 = uv2.ToArray();
             mesh.SetIndices(indices.ToArray(), MeshTopology.Triangles, 0);
-            mesh.RecalculateBounds();
 
             var gameObject = new GameObject("Trajectory");
             gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;

@@ -1,4 +1,4 @@
-// Stand-in for SydenorLib.AR's object of an AR route (a gate or barricade by the road).
+// Stand-in for SydenorLib.AR.ARObject: an object of an AR route (a gate or barricade by the road).
 using SydenorLib.Maths;
 
 namespace SydenorLib.AR

@@ -1,4 +1,4 @@
-// Stand-in for SydenorLib.AR's route of the AR data: the camera's track through the video.
+// Stand-in for SydenorLib.AR.ARRoute: the route of the AR data, the camera's track through the video.
 using SydenorLib.Maths;
 
 namespace SydenorLib.AR

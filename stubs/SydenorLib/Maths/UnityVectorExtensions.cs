@@ -1,4 +1,4 @@
-// Stand-in for SydenorLib's Unity interop (SydenorLib.Maths): the conversion of its vectors to Unity's.
+// Stand-in for SydenorLib.Maths.UnityVectorExtensions: the conversion of SydenorLib's vectors to Unity's.
 namespace SydenorLib.Maths
 {
     public static class UnityVectorExtensions

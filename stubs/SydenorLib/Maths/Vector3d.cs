@@ -1,4 +1,4 @@
-// Stand-in for SydenorLib's Maths vector (SydenorLib.Maths.Vector3d): a plain 3D vector of the AR data.
+// Stand-in for SydenorLib.Maths.Vector3d: a plain 3D vector of the AR data.
 namespace SydenorLib.Maths
 {
     public struct Vector3d

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Video): VideoPlayer as a clock, with no decoder. Prepare
 // completes on the next frame; while playing, time advances by playbackSpeed times the frame's
 // deltaTime and frameReady is raised for each new frame at frameRate; setting time seeks, completed on
-// the next frame. frameRate, frameCount, width and height are the clip's, set by the host.
+// the next frame. frameRate, width and height are the clip's, set by the host.
 using System;
 
 namespace UnityEngine.Video
@@ -53,9 +53,6 @@ namespace UnityEngine.Video
         // Host-settable here; in Unity it comes from the clip.
         public float frameRate { get; set; } = 30f;
 
-        // Host-settable here; 0 means unknown, and the clip then never ends.
-        public ulong frameCount { get; set; }
-
         // Host-settable here; as in Unity, 0 until the video is prepared.
         public uint width
         {
@@ -69,19 +66,9 @@ namespace UnityEngine.Video
             set { clipHeight = value; }
         }
 
-        public double length
-        {
-            get { return frameRate > 0 ? frameCount / frameRate : 0; }
-        }
-
         public bool isPrepared
         {
             get { return prepared; }
-        }
-
-        public bool isPlaying
-        {
-            get { return playing; }
         }
 
         public double time
@@ -134,11 +121,6 @@ namespace UnityEngine.Video
             if (playing && prepared)
             {
                 currentTime += playbackSpeed * deltaTime;
-                if (frameCount > 0 && currentTime >= length)
-                {
-                    currentTime = length;
-                    playing = false;
-                }
                 RaiseFrameReady(seeking);
             }
 
@@ -167,10 +149,6 @@ namespace UnityEngine.Video
         private void RaiseFrameReady(bool seek)
         {
             long frame = (long)Math.Floor(currentTime * frameRate);
-            if (frameCount > 0)
-            {
-                frame = Math.Min(frame, (long)frameCount - 1);
-            }
             if (!sendFrameReadyEvents || frame == lastReadyFrame)
             {
                 return;
