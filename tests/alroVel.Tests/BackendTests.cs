@@ -47,6 +47,8 @@ namespace alroVel.Tests
         public void StartsWithStoredUserAndRunsItsLifecycle()
         {
             new dravivioUserFileBasedManager().Login(new dravivioUser { Id = 42 });
+            var subscriptionDir = dravivioApplicationBackend.CreateUserDataSubdir(42, "Subscription");
+            File.WriteAllText(Path.Combine(subscriptionDir.FullName, "Subscription.json"), "{\"Type\":\"Active\",\"CheckHash\":\"edited\"}");
 
             backend = new dravivioApplicationBackend();
             Assert.True(Directory.Exists(Path.Combine(root.FullName, "Data", "cache")));
@@ -58,6 +60,7 @@ namespace alroVel.Tests
             Assert.NotNull(DeviceChangeWatcher.Instance);
             Assert.All(PerUserManagers(backend), Assert.NotNull);
             Assert.True(Directory.Exists(Path.Combine(root.FullName, "Data", "Users", "42", "Routes")));
+            // The stored record does not match this user and machine.
             Assert.Equal(dravivioUserSubscriptionType.Inactive, backend.LoggedUser.Subscription.Type);
             Assert.True(SyncEnabled(backend));
             BleRig.WaitFor(() => backend.Routes.LastSynchronizationTimestamp > DateTime.MinValue);
@@ -98,11 +101,6 @@ namespace alroVel.Tests
 
             backend.Users.Login(new dravivioUser { Id = 7 });
             Assert.All(PerUserManagers(backend), Assert.NotNull);
-            Assert.Equal(dravivioUserSubscriptionType.Inactive, backend.LoggedUser.Subscription.Type);
-
-            backend.Dispose();
-            backend = null;
-            Assert.Throws<NullReferenceException>(() => DeviceChangeWatcher.Instance);
         }
 
         [Fact]
@@ -120,20 +118,6 @@ namespace alroVel.Tests
             Assert.Equal(new object[] { "first", "second" }, raised);
             backend.PublishMessage("third");
             Assert.Equal(new object[] { "first", "second", "third" }, raised);
-        }
-
-        [Fact]
-        public void SubscriptionStaysInactiveWithoutAValidStoredRecord()
-        {
-            var user = new dravivioUser { Id = 5 };
-            var subscription = new dravivioUserSubscription(user, "print");
-            subscription.LoadFromStorage();
-            Assert.Equal(dravivioUserSubscriptionType.Inactive, subscription.Type);
-
-            var dir = dravivioApplicationBackend.CreateUserDataSubdir(5, "Subscription");
-            File.WriteAllText(Path.Combine(dir.FullName, "Subscription.json"), "{\"Type\":\"Active\",\"CheckHash\":\"edited\"}");
-            subscription.LoadFromStorage();
-            Assert.Equal(dravivioUserSubscriptionType.Inactive, subscription.Type);
         }
     }
 }

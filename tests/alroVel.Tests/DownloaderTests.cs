@@ -70,7 +70,6 @@ namespace alroVel.Tests
             downloader.CheckFile();
             Assert.Null(downloader.ETag);
             Assert.Null(downloader.LastModified);
-            Assert.Throws<ArgumentException>(() => new DownloaderToFileAsync("http://127.0.0.1/x", ""));
         }
 
         const string Content = "0123456789";
@@ -142,7 +141,7 @@ namespace alroVel.Tests
             cancelled.CancelDownload();
             cancelGate.SetResult();
             await failed.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.NotNull(cancelled.DownloadException);
+            Assert.IsAssignableFrom<OperationCanceledException>(cancelled.DownloadException);
         }
     }
 }

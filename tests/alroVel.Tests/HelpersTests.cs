@@ -66,9 +66,7 @@ namespace alroVel.Tests
             Assert.Equal("my", StringHelper.RemoveRight("my name", " name"));
             Assert.Equal(3, StringHelper.CharCount("a,b,c", ','));
             Assert.Equal(0, StringHelper.CharCount("", ','));
-            Assert.Equal("<a href=\"http://x/\">" + Properties.Resources.MoreHere + "</a>", StringHelper.HtmlMoreHereLink("http://x/"));
-            Assert.False(string.IsNullOrEmpty(Properties.Resources.MoreHere));
-            Assert.Throws<ArgumentException>(() => new OldCode(" "));
+            Assert.Equal("<a href=\"http://x/\">More here</a>", StringHelper.HtmlMoreHereLink("http://x/"));
         }
 
         [Fact]

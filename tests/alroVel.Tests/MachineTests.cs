@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Management;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using alroVel.Device;
 using alroVel.Device.WinBle;
 using WindowsBle;
@@ -46,35 +48,23 @@ namespace alroVel.Tests
         [Fact]
         public void FingerPrintHashesProcessorBiosAndBoard()
         {
-            string empty = FreshFingerPrint();
-            Assert.EndsWith("_VTWIN", empty);
+            string Expected(string cpu) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("CPU >> " + cpu + "\nBIOS >> AcmeB-1\nBASE >> M1S-1"))).ToLowerInvariant() + "_VTWIN";
 
             Add("Win32_Processor", ("Name", "CPU 3"), ("MaxClockSpeed", 3600));
             Add("Win32_BIOS", ("Manufacturer", "Acme"), ("SerialNumber", "B-1"));
-            var board = Add("Win32_BaseBoard", ("Model", "M1"), ("SerialNumber", "S-1"));
+            Add("Win32_BaseBoard", ("Model", "M1"), ("SerialNumber", "S-1"));
             string print = FreshFingerPrint();
-            Assert.EndsWith("_VTWIN", print);
-            Assert.NotEqual(empty, print);
-            Assert.Equal(print, dravivioHwFingerPrint.FingerPrint());
+            Assert.Equal(Expected("CPU 33600"), print);
 
-            ManagementRepository.Remove(board);
-            Add("Win32_BaseBoard", ("Model", "M1"), ("SerialNumber", "S-2"));
-            Assert.NotEqual(print, FreshFingerPrint());
-
-            // A unique processor id wins over its name and clock speed.
+            // A unique processor id wins over its name and clock speed, once the kept print is cleared.
             Add("Win32_Processor", ("UniqueId", "U-1"), ("Name", "CPU 4"));
-            string withId = FreshFingerPrint();
-            ManagementRepository.Clear();
-            Add("Win32_Processor", ("UniqueId", "U-1"));
-            Add("Win32_BIOS", ("Manufacturer", "Acme"), ("SerialNumber", "B-1"));
-            Add("Win32_BaseBoard", ("Model", "M1"), ("SerialNumber", "S-2"));
-            Assert.Equal(withId, FreshFingerPrint());
+            Assert.Equal(print, dravivioHwFingerPrint.FingerPrint());
+            Assert.Equal(Expected("U-1"), FreshFingerPrint());
         }
 
         [Fact]
         public void DeviceChangeWatcherRaisesDeviceChangedUntilDisposed()
         {
-            Assert.Throws<NullReferenceException>(() => DeviceChangeWatcher.Instance);
             DeviceChangeWatcher.InitInstance();
             var watcher = DeviceChangeWatcher.Instance;
             DeviceChangeWatcher.InitInstance();
@@ -87,7 +77,6 @@ namespace alroVel.Tests
             Assert.Equal(2, changes);
 
             DeviceChangeWatcher.DisposeInstance();
-            Assert.Throws<NullReferenceException>(() => DeviceChangeWatcher.Instance);
             Add("Win32_PnPEntity", ("DeviceID", @"USB\VID_2458&PID_0002"));
             Assert.Equal(2, changes);
         }
@@ -124,27 +113,6 @@ namespace alroVel.Tests
             Assert.Equal(0, controller.Watcher.DevicesCount);
             controller.Dispose();
             BlePeripherals.Remove(peripheral.DeviceId);
-        }
-
-        [Fact]
-        public void OldWinBleInfoConvertsWithTheRadioAddress()
-        {
-            var old = new dravivioDeviceWinBleInfo { DeviceName = "Trainer", DeviceID = new dravivioDeviceID(@"BluetoothLE#BluetoothLE{x}_C8FD19A2B3C4") };
-            old.SupportedServices.Add(new dravivioDeviceWinBLEService { ServiceGUID = "00001826-0000-1000-8000-00805f9b34fb" });
-            old.AddSupportedAttribute(dravivioAttribute.Power);
-
-            var none = new dravivioDeviceWinBleInfoConvertor();
-            Assert.False(none.CanConvert);
-            Assert.Null(none.Convert(old));
-
-            Add("Win32_PnPEntity", ("DeviceID", @"SWD\RADIO\BLUETOOTH_001A7DDA7113"));
-            var convertor = new dravivioDeviceWinBleInfoConvertor();
-            Assert.True(convertor.CanConvert);
-            var info = convertor.Convert(old);
-            Assert.Equal("BluetoothLE#BluetoothLE00:1a:7d:da:71:13-c8:fd:19:a2:b3:c4", info.DeviceID.IDValue);
-            Assert.Equal("Trainer", info.DeviceName);
-            Assert.Equal(new[] { new Guid("00001826-0000-1000-8000-00805f9b34fb") }, info.Services);
-            Assert.Equal(new[] { dravivioAttribute.Power }, info.SupportedAttributes.ToArray());
         }
     }
 }

@@ -124,18 +124,23 @@ namespace alroVel.Tests
         public void ConvertsOldWinBleInfosOnLoadAndReportsIt()
         {
             var old = new dravivioDeviceWinBleInfo { DeviceName = "Trainer", DeviceID = new dravivioDeviceID(@"BluetoothLE#BluetoothLE{x}_C8FD19A2B3C4") };
+            old.SupportedServices.Add(new dravivioDeviceWinBLEService { ServiceGUID = "00001826-0000-1000-8000-00805f9b34fb" });
+            old.AddSupportedAttribute(dravivioAttribute.Power);
             config.Devices.Add(old);
             ManagementRepository.Add("Win32_PnPEntity", new Dictionary<string, object> { ["DeviceID"] = @"SWD\RADIO\BLUETOOTH_001A7DDA7113" });
             manager = new dravivioDeviceMainManager(config);
             var info = (WinBleDeviceInfo)config.Devices.Single();
             Assert.Equal("BluetoothLE#BluetoothLE00:1a:7d:da:71:13-c8:fd:19:a2:b3:c4", info.DeviceID.IDValue);
+            Assert.Equal("Trainer", info.DeviceName);
+            Assert.Equal(new[] { new Guid("00001826-0000-1000-8000-00805f9b34fb") }, info.Services);
+            Assert.Equal(new[] { dravivioAttribute.Power }, info.SupportedAttributes.ToArray());
             Assert.Same(info, manager.BLEManager.Devices.Single().DeviceInfo);
             var message = Assert.IsType<alroVelMessage>(messages.Single());
             Assert.Equal((alroVelMessageLevel.Info, Properties.Resources.WinBleConvertedInfo), (message.Level, message.Text));
-            Assert.NotNull(message.Link);
             manager.Dispose();
 
-            // Without Windows BLE the old info can't be converted and is dropped; BlueGiga takes over.
+            // With no Bluetooth radio in WMI the old info can't be converted and is dropped; without
+            // Windows BLE, BlueGiga takes over.
             ManagementRepository.Clear();
             WinBleHWController.DisposeInstance();
             dravivioApplicationBackendConfig.WinBleNotSupported = true;

@@ -11,10 +11,7 @@ namespace alroVel.Api {
 		/// </summary>
 		/// <param name="loggedUser">Optional reference to logged user.</param>
 		protected dravivioApiOperation( dravivioUser loggedUser ) {
-			LoggedUser = loggedUser;
 		}
-
-		public dravivioUser LoggedUser { get; }
 
 		/// <summary>
 		/// Parses the response body, a JSON array, into the result.

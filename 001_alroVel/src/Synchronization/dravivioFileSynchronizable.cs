@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Reflection;
 using log4net;
@@ -8,13 +7,11 @@ namespace alroVel.Synchronization
 {
     /// <summary>
     /// A synchronizable state kept in a data folder. Nothing is sent to a server: a
-    /// synchronization saves the state to the folder and records its time there
-    /// (LastSynchronization.txt), then raises SynchronizationFinished.
+    /// synchronization saves the state to the folder and records its time in memory, then raises
+    /// SynchronizationFinished.
     /// </summary>
     public class dravivioFileSynchronizable : dravivioEventRaiser, dravivioISynchronizable
     {
-        private const string TimestampFile = "LastSynchronization.txt";
-
         private static readonly ILog log = dravivioLogger.GetLogger(MethodBase.GetCurrentMethod());
 
         private readonly object syncLock = new object();
@@ -25,11 +22,6 @@ namespace alroVel.Synchronization
         public dravivioFileSynchronizable(DirectoryInfo dataDir)
         {
             DataDir = dataDir;
-
-            var file = TimestampFileInfo();
-            LastSynchronizationTimestamp = file.Exists
-                ? DateTime.Parse(File.ReadAllText(file.FullName), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind)
-                : DateTime.MinValue;
         }
 
         protected DirectoryInfo DataDir { get; }
@@ -106,20 +98,12 @@ namespace alroVel.Synchronization
 
         public void ClearLastSynchronizationTimestamp()
         {
-            TimestampFileInfo().Delete();
             LastSynchronizationTimestamp = DateTime.MinValue;
         }
 
         public void SetLastSynchronizationTimestamp()
         {
-            var now = DateTime.UtcNow;
-            File.WriteAllText(TimestampFileInfo().FullName, now.ToString("o", CultureInfo.InvariantCulture));
-            LastSynchronizationTimestamp = now;
-        }
-
-        private FileInfo TimestampFileInfo()
-        {
-            return new FileInfo(Path.Combine(DataDir.FullName, TimestampFile));
+            LastSynchronizationTimestamp = DateTime.UtcNow;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using alroVel.Device.Command;
-using alroVel.Device.Controller;
 using alroVel.Device.PedalData;
 
 namespace alroVel.Device.BLE
@@ -20,7 +19,6 @@ namespace alroVel.Device.BLE
         private const double DefaultCircumference = 2.096;
 
         private dravivioWeakEvent<TypedEventHandler<BleDeviceController, dravivioDeviceCommandType[]>> supportedCommandsChanged;
-        private dravivioWeakEvent<dravivioDevicePedalCheck.PedalAdvanceDataAction> advanceDataReceived;
         private uint? lastWheelRevolutions;
         private ushort lastWheelEventTime;
         private ushort? lastCrankRevolutions;
@@ -38,12 +36,6 @@ namespace alroVel.Device.BLE
         {
             add { supportedCommandsChanged += value; }
             remove { supportedCommandsChanged -= value; }
-        }
-
-        public event dravivioDevicePedalCheck.PedalAdvanceDataAction AdvanceDataReceived
-        {
-            add { advanceDataReceived += value; }
-            remove { advanceDataReceived -= value; }
         }
 
         protected dravivioIDeviceEnvironment Settings => Device.Settings;
@@ -79,9 +71,11 @@ namespace alroVel.Device.BLE
             }
         }
 
+        /// <summary>
+        /// Advanced pedal data has no reader in this code; the packet is dropped.
+        /// </summary>
         public void ReceivePedalDataPacket(byte[] data)
         {
-            advanceDataReceived.CallEvent(data);
         }
 
         /// <summary>

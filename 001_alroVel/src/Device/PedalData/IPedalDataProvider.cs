@@ -1,5 +1,3 @@
-using alroVel.Device.Controller;
-
 namespace alroVel.Device.PedalData
 {
     /// <summary>
@@ -7,6 +5,5 @@ namespace alroVel.Device.PedalData
     /// </summary>
     public interface IPedalDataProvider
     {
-        event dravivioDevicePedalCheck.PedalAdvanceDataAction AdvanceDataReceived;
     }
 }
