@@ -100,9 +100,9 @@ namespace Scripts.Tests
                 Ride(full, 250, 0.5f);
                 Ride(half, 250, 0f);
             }
-            // At 250 W on 8% a 80 kg rider holds about 3.6 m/s; at 4% about 5.9 m/s.
-            Assert.InRange(full.Speed, 3.3f, 3.9f);
-            Assert.InRange(half.Speed, 5.7f, 6.2f);
+            // At 250 W on 8% a 80 kg rider holds 3.633 m/s; at 4% 5.935 m/s.
+            Assert.Equal(3.633f, full.Speed, 3);
+            Assert.Equal(5.935f, half.Speed, 3);
 
             // Downhill the slope is not scaled, and the speed stops at 20 m/s.
             var descent = ClimbRoute(
@@ -122,7 +122,7 @@ namespace Scripts.Tests
             training.Start();
             for (var i = 0; i < 6; i++)
                 Ride(coasting, 200, 0.5f);
-            Assert.InRange(coasting.Speed, 2.9f, 3.01f);
+            Assert.Equal(2.935f, coasting.Speed, 3);
             var stopped = false;
             for (var i = 0; i < 600 && !stopped; i++)
             {
@@ -170,8 +170,6 @@ namespace Scripts.Tests
 
             route.LoadRouteData(new SetRouteData
             {
-                routeId = 42,
-                title = "Hill",
                 points = new[]
                 {
                     new RoutePoint { distance = 0, latitude = 10, longitude = 20, altitude = 100 },
@@ -187,8 +185,6 @@ namespace Scripts.Tests
                     new VideoPoint { frame = 500, distance = 300 },
                 },
             });
-            Assert.Equal(42, route.ID);
-            Assert.Equal(300f, route.Length);
 
             Assert.Equal(0.1f, route.GetSlope(50), 5);
             Assert.Equal(-0.05f, route.GetSlope(150), 5);

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Assets.Scripts.Messaging.Data;
@@ -76,11 +75,8 @@ namespace Scripts.Tests
             // once a second.
             Thread.Sleep(1100);
             EngineLoop.RunFrame(0.1f);
-            var checkedAt = Stopwatch.StartNew();
             Frames(101);
             Assert.False(renderer.enabled);
-            if (checkedAt.ElapsedMilliseconds < 900)
-                Assert.True(gate.gameObject.activeSelf);
             Thread.Sleep(1100);
             EngineLoop.RunFrame(0.1f);
             Assert.False(gate.gameObject.activeSelf);

@@ -9,22 +9,17 @@ using Assets.Scripts.Routes.Splits;
 using Assets.Scripts.Trainings.Controllers;
 using Assets.Scripts.Trainings.Samples;
 using Assets.Scripts.UI;
-using Assets.Scripts.Utils.Timestamp;
 using Newtonsoft.Json.Linq;
 using RouteRide;
 using UnityEngine;
 using Xunit;
+using static Scripts.Tests.TestRoutes;
 using TrainingType = alroVel.Training.dravivioTrainingType;
 
 namespace Scripts.Tests
 {
     public class RouteTrainingTests
     {
-        static Sample[] Power(double watts)
-        {
-            return new[] { new Sample(SampleType.Power, watts, VTTimestamp.Now) };
-        }
-
         // Frames of dt seconds, each after the riders' power as the desktop app feeds it, until done.
         static bool Ride(RouteTrainingController controller, double watts, Func<bool> done, int frames = 400, float dt = 0.5f)
         {

@@ -1,5 +1,7 @@
 using System.Linq;
 using Assets.Scripts.Messaging.Data;
+using Assets.Scripts.Trainings.Samples;
+using Assets.Scripts.Utils.Timestamp;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -11,6 +13,14 @@ namespace Scripts.Tests
     /// </summary>
     static class TestRoutes
     {
+        /// <summary>
+        /// A power sample of now, as the desktop app passes the rider's power on.
+        /// </summary>
+        public static Sample[] Power(double watts)
+        {
+            return new[] { new Sample(SampleType.Power, watts, VTTimestamp.Now) };
+        }
+
         /// <summary>
         /// A flat route of the given length, without video.
         /// </summary>

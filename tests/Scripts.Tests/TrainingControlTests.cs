@@ -5,21 +5,16 @@ using Assets.Scripts.Messaging.Data;
 using Assets.Scripts.Riders;
 using Assets.Scripts.Trainings.Controllers;
 using Assets.Scripts.Trainings.Samples;
-using Assets.Scripts.Utils.Timestamp;
 using Newtonsoft.Json.Linq;
 using RouteRide;
 using UnityEngine;
 using Xunit;
+using static Scripts.Tests.TestRoutes;
 
 namespace Scripts.Tests
 {
     public class TrainingControlTests
     {
-        static Sample[] Power(double watts)
-        {
-            return new[] { new Sample(SampleType.Power, watts, VTTimestamp.Now) };
-        }
-
         // Frames of 0.5 s with the rider's power, as the desktop app feeds it, until the running time.
         static void Ride(RouteTrainingController controller, RouteRealRider rider, double runningTime)
         {

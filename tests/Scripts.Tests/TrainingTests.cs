@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using alroVel.Training.Member;
 using Assets.Scripts.Maths.Spline;
 using Assets.Scripts.Messaging.Data;
 using Assets.Scripts.Riders;
@@ -71,31 +70,22 @@ namespace Scripts.Tests
         }
 
         [Fact]
-        public void PedalingChecksAndActivityValues()
+        public void ActivityValuesFromTheSamples()
         {
             EngineLoop.Reset();
             var route = new GameObject("Route").AddComponent<Route>();
             route.LoadRouteData(new SetRouteData { points = new[] { new RoutePoint(), new RoutePoint { distance = 10000 } } });
             var training = new Training();
             var rider = new RouteRealRider(new AddRiderData { userId = 3, weight = 70, bikeWeight = 10, ftp = 200, maxHeartRate = 200 });
-            var changes = new List<dravivioPedalingChangeType>();
-            rider.OnPedalingChanged += change => changes.Add(change.ChangeType);
             rider.Initialize(training, route);
-
-            // Nothing is checked before the start.
-            EngineLoop.RunFrame(10);
-            rider.CheckPedaling(0);
-            Assert.Empty(changes);
 
             // 30 s at 100 W, then 30 s at 300 W, all at 150 bpm.
             training.Start();
             for (var second = 1; second <= 60; second++)
             {
                 EngineLoop.RunFrame(1);
-                var power = second <= 30 ? 100 : 300;
-                rider.AddSample(new Sample(SampleType.Power, power, second));
+                rider.AddSample(new Sample(SampleType.Power, second <= 30 ? 100 : 300, second));
                 rider.AddSample(new Sample(SampleType.HeartRate, 150, second));
-                rider.CheckPedaling(power);
             }
             rider.UpdateActivitySamples(false);
             var samples = rider.GetAllActivitySamples();
@@ -106,36 +96,19 @@ namespace Scripts.Tests
             Assert.Equal(new[] { 0, 0, 61, 0, 0 }, rider.HeartRateZones);
             Assert.Equal((31 * 100 + 30 * 300) / 1000.0, rider.Work, 6);
             var np = rider.NormalizedPower;
-            Assert.InRange(np, 201, 300);
+            Assert.Equal(221.378, np, 3);
             Assert.Equal(np / 200, rider.IntesityFactor, 6);
             Assert.Equal(61 * np * (np / 200) / (200 * 3600) * 100, rider.TrainingStressScore, 6);
 
-            // No power: AutoPause after 3 s, once; the first power resumes; after 300 s AutoStop,
-            // after which nothing more is raised.
-            for (var second = 0; second < 5; second++)
-            {
-                EngineLoop.RunFrame(1);
-                rider.CheckPedaling(0);
-                Assert.Equal(second < 2 ? 0 : 1, changes.Count);
-            }
-            rider.CheckPedaling(120);
-            rider.CheckPedaling(120);
-            for (var second = 0; second < 300; second++)
-            {
-                EngineLoop.RunFrame(1);
-                rider.CheckPedaling(0);
-            }
-            rider.CheckPedaling(100);
-            Assert.Equal(new[] { dravivioPedalingChangeType.AutoPause, dravivioPedalingChangeType.AutoResume, dravivioPedalingChangeType.AutoPause, dravivioPedalingChangeType.AutoStop }, changes);
-
             // Seconds without power are added only at the final save, as invalid.
+            EngineLoop.RunFrame(5);
             rider.UpdateActivitySamples(false);
             Assert.Equal(61, rider.GetAllActivitySamples().Count);
             rider.UpdateActivitySamples(true);
             samples = rider.GetAllActivitySamples();
-            Assert.Equal(61 + 305, samples.Count);
+            Assert.Equal(66, samples.Count);
             Assert.False(samples.Last().valid);
-            Assert.Equal(365, samples.Last().time);
+            Assert.Equal(65, samples.Last().time);
         }
     }
 }

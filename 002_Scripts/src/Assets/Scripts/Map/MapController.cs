@@ -8,14 +8,12 @@ namespace Assets.Scripts.Map
     /// </summary>
     public class MapController : MonoBehaviour
     {
-        private RouteTrainingController trainingController;
         private Camera mapCamera;
 
         public bool IsActive { get; private set; }
 
         public void Initialize(RouteTrainingController trainingController, Camera camera)
         {
-            this.trainingController = trainingController;
             mapCamera = camera;
         }
 

@@ -38,10 +38,10 @@ namespace Assets.Scripts.Riders {
 
     public int UserID { get; private set; }
     public int ID { get; set; }
-    public string Name { get; private set; }
-    public Sex Sex { get; private set; }
-    public float Weight { get; private set; } = DefaultWeight;
-    public float BikeWeight { get; private set; } = DefaultBikeWeight;
+    public string Name { get; set; }
+    public Sex Sex { get; protected set; }
+    public float Weight { get; set; } = DefaultWeight;
+    public float BikeWeight { get; set; } = DefaultBikeWeight;
     public float Ftp { get; private set; }
     public float MaxHeartRate { get; private set; }
     public Color Color { get; set; }
@@ -71,7 +71,7 @@ namespace Assets.Scripts.Riders {
     // Samples on the training's total-time axis, the latest value of each type, and the activity
     // seconds made from them.
     private readonly Dictionary<SampleType, LinearSpline> samples = new Dictionary<SampleType, LinearSpline>();
-    private readonly Dictionary<SampleType, double> currentValues = new Dictionary<SampleType, double>();
+    protected readonly Dictionary<SampleType, double> currentValues = new Dictionary<SampleType, double>();
     private readonly List<ActivitySample> activitySamples = new List<ActivitySample>();
     private double nextActivitySampleTime;
 

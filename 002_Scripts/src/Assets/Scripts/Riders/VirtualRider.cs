@@ -6,16 +6,9 @@ namespace Assets.Scripts.Riders {
   /// A rider of the computer that rides the whole route at a set power.
   /// </summary>
   public class VirtualRider : GhostRider {
-    public Sex Sex { get; private set; }
-
     public VirtualRider(Sex sex, float power) {
       Sex = sex;
       SetCurrentSample(new Sample(SampleType.Power, power, VTTimestamp.Now));
-    }
-
-    public void BackToStart() {
-      RouteDistance = 0.0f;
-      Speed = 0.0f;
     }
   }
 }

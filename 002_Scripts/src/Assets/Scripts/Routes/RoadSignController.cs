@@ -10,11 +10,8 @@ namespace Assets.Scripts.Routes
     {
         public float roadSignLane = 1f;
 
-        private RouteTrainingController trainingController;
-
         public void Initialize(RouteTrainingController trainingController)
         {
-            this.trainingController = trainingController;
         }
 
         public void SetActive(bool active)

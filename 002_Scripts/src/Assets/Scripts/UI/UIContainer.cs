@@ -12,19 +12,16 @@ namespace Assets.Scripts.UI
     {
         private Action errorDialogClosed;
 
-        public string LoadingInfoText { get; private set; }
         public string ErrorDialogText { get; private set; }
         public bool Initialized { get; private set; }
 
         public void Initialize()
         {
-            LoadingInfoText = null;
             Initialized = true;
         }
 
         public void ShowLoadingInfoText(string text)
         {
-            LoadingInfoText = text;
             logger.Debug(text);
         }
 
@@ -54,7 +51,6 @@ namespace Assets.Scripts.UI
         public void Destroy()
         {
             Initialized = false;
-            LoadingInfoText = null;
             ErrorDialogText = null;
             errorDialogClosed = null;
         }

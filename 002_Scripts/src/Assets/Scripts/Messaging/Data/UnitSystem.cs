@@ -2,7 +2,6 @@ namespace Assets.Scripts.Messaging.Data
 {
     public enum UnitSystem
     {
-        Metric,
-        Imperial
+        Metric
     }
 }

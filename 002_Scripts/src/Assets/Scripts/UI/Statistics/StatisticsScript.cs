@@ -9,13 +9,8 @@ namespace Assets.Scripts.UI.Statistics
     /// </summary>
     public class StatisticsScript : MonoBehaviour
     {
-        public RouteTrainingController TrainingController { get; private set; }
-        public UnitSystem UnitSystem { get; private set; }
-
         public void Initialize(RouteTrainingController trainingController, UnitSystem unitSystem)
         {
-            TrainingController = trainingController;
-            UnitSystem = unitSystem;
         }
     }
 }
