@@ -173,7 +173,10 @@ namespace alroVel.Device.BlueGiga
                 return;
 
             dataReceived.CallEvent(this, characteristic, data);
-            Controller?.ReceiveData(characteristic, data);
+            if (characteristic == BleApi.GUID_CHAR_AdvancePedalData)
+                Controller?.ReceivePedalDataPacket(data);
+            else
+                Controller?.ReceiveData(characteristic, data);
         }
 
         private void OnConnectionStatusChanged()
