@@ -54,6 +54,10 @@ namespace alroVel.Tests
             peripheral.AddService(BleApi.GUID_TECHNOGYM).AddCharacteristic(Sim, BleCharacteristicFlags.Write | BleCharacteristicFlags.Notify);
             peripheral.AddService(BleApi.GUID_POWER).AddCharacteristic(PowerChar, BleCharacteristicFlags.Notify);
             BlePeripherals.Register(peripheral);
+            var rx = BleApi.GUID_CHAR_NORDIC_UART_RX;
+            var remote = BleRig.Peripheral("O_SYNCE multiremote R2", out _);
+            remote.AddService(BleApi.GUID_NORDIC_UART).AddCharacteristic(rx, BleCharacteristicFlags.Notify);
+            BlePeripherals.Register(remote);
             var type = Type(TECHNOGYM);
             int finished = 0;
             var removed = new List<dravivioDevice>();
@@ -87,6 +91,13 @@ namespace alroVel.Tests
             device.Connect();
             Assert.Equal(Disconnected, device.ConnectionStatus);
             Assert.Empty(manager.Devices);
+
+            // The remote control heard is known by its name; its buttons raise actions.
+            var remoteDevice = manager.CreateDevice(manager.DiscoveredDevices.Single(i => i.DeviceID.IDValue == Id(remote)));
+            var actions = new List<RemoteControlActionType>();
+            remoteDevice.RemoteControl.OnRemoteControlAction += (s, a) => actions.Add(a);
+            BleRig.WaitFor(() => { remote.Notify(rx, new byte[] { 0x01 }); return actions.Count > 0; });
+            Assert.Equal(RemoteControlActionType.Right, actions[0]);
         }
 
         [Fact]

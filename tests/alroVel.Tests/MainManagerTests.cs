@@ -54,7 +54,8 @@ namespace alroVel.Tests
         public void BuildsFromTheConfigurationAndSwitchesTheBleStack()
         {
             var technogym = Registered("Technogym", BleApi.GUID_TECHNOGYM);
-            var sensor = BlueGigaTests.Info(Registered("HR belt", BleApi.GUID_HEARTRATE));
+            var belt = Registered("HR belt", BleApi.GUID_HEARTRATE);
+            var sensor = BlueGigaTests.Info(belt);
             var type = BlueGigaTests.Type(TECHNOGYM);
             config.TrainerID = technogym.DeviceId;
             config.TrainerTypeApi = type;
@@ -87,7 +88,13 @@ namespace alroVel.Tests
             Assert.Equal((WinBleDeviceType.WahooKickr, wahoo), (Found(kickr).DeviceTypeHint, Found(kickr).RepresentedTrainerInfo));
             Assert.Equal((WinBleDeviceType.FTMS, null), (Found(bike).DeviceTypeHint, Found(bike).RepresentedTrainerInfo));
             manager.StopScanningDevices();
-            Assert.Equal(1, finished);
+            // A scan for a power meter takes any device but a Kickr or PowerBeam for it.
+            var powerMeter = BlueGigaTests.Type(POWERMETER_GENERAL);
+            Assert.True(manager.ScanForNewDevices(powerMeter));
+            BleRig.WaitFor(() => Found(belt) != null && Found(kickr) != null);
+            Assert.Equal((powerMeter, null), (Found(belt).RepresentedTrainerInfo, Found(kickr).RepresentedTrainerInfo));
+            manager.StopScanningDevices();
+            Assert.Equal(2, finished);
 
             // Switching to BlueGiga destroys the Windows BLE devices, the trainer's too.
             manager.SwitchUseBlueGiga = true;
@@ -98,7 +105,7 @@ namespace alroVel.Tests
             BleRig.WaitFor(() => sensorDevice.ConnectionStatus == Connected);
             Assert.True(manager.ScanForNewDevices(null));
             Assert.True(manager.BlueGiga.ScanInProgress && !manager.BLEManager.ScanInProgress);
-            BleRig.WaitFor(() => finished == 2);
+            BleRig.WaitFor(() => finished == 3);
 
             // A trainer device added becomes the trainer and enters the configuration.
             var kickrDevice = manager.CreateDevice(BlueGigaTests.Info(kickr, wahoo));
@@ -131,7 +138,7 @@ namespace alroVel.Tests
         public void ConvertsOldWinBleInfosOnLoadAndReportsIt()
         {
             var old = new dravivioDeviceWinBleInfo { DeviceName = "Trainer", DeviceID = new dravivioDeviceID(@"BluetoothLE#BluetoothLE{x}_C8FD19A2B3C4") };
-            old.SupportedServices.Add(new dravivioDeviceWinBLEService { ServiceGUID = "00001826-0000-1000-8000-00805f9b34fb" });
+            old.SupportedServices.Add(new dravivioDeviceWinBLEService { ServiceGUID = BleApi.GUID_TECHNOGYM.ToString() });
             old.AddSupportedAttribute(dravivioAttribute.Power);
             config.Devices.Add(old);
             ManagementRepository.Add("Win32_PnPEntity", new Dictionary<string, object> { ["DeviceID"] = @"SWD\RADIO\BLUETOOTH_001A7DDA7113" });
@@ -139,9 +146,12 @@ namespace alroVel.Tests
             var info = (WinBleDeviceInfo)config.Devices.Single();
             Assert.Equal("BluetoothLE#BluetoothLE00:1a:7d:da:71:13-c8:fd:19:a2:b3:c4", info.DeviceID.IDValue);
             Assert.Equal("Trainer", info.DeviceName);
-            Assert.Equal(new[] { new Guid("00001826-0000-1000-8000-00805f9b34fb") }, info.Services);
+            Assert.Equal(new[] { BleApi.GUID_TECHNOGYM }, info.Services);
             Assert.Equal(new[] { dravivioAttribute.Power }, info.SupportedAttributes.ToArray());
-            Assert.Same(info, manager.BLEManager.Devices.Single().DeviceInfo);
+            // The converted trainer is typed by its services, as a scan types it, and drives the slope.
+            var device = manager.BLEManager.Devices.Single();
+            Assert.Same(info, device.DeviceInfo);
+            Assert.True(device.SupportCommandType(Device.Command.dravivioDeviceCommandType.SetSlope));
             var message = Assert.IsType<alroVelMessage>(messages.Single());
             Assert.Equal((alroVelMessageLevel.Info, Properties.Resources.WinBleConvertedInfo), (message.Level, message.Text));
             manager.Dispose();

@@ -256,6 +256,9 @@ namespace alroVel.Device.BlueGiga
             if (IsDeviceCreated(value))
                 return;
 
+            // The remote control is known by its name, as on Windows BLE.
+            value.IsRemoteControl = value.DeviceName?.ToLower().Contains(RemoteControBleController.DeviceNameLowerCase) == true;
+
             // When a trainer type is set, a device failing the trainer filter is still tested
             // against the sensor filter and added without a trainer type.
             if (discoverTrainerType != null && CheckScanTrainerFilter(value) == true)

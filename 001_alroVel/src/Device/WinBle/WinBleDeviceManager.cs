@@ -53,6 +53,8 @@ namespace alroVel.Device.WinBle
             [dravivioTrainerTypeClass.KETTLER_BLE] = new[] { WinBleDeviceType.Kettler },
             [dravivioTrainerTypeClass.FTMS_SMART] = new[] { WinBleDeviceType.FTMS },
             [dravivioTrainerTypeClass.TECHNOGYM] = new[] { WinBleDeviceType.TechnoGym },
+            [dravivioTrainerTypeClass.POWERMETER_GENERAL] = new[] { WinBleDeviceType.General },
+            [dravivioTrainerTypeClass.CLASSIC_GENERAL] = new[] { WinBleDeviceType.General },
         };
 
         private readonly WinBleHWController hw;
@@ -81,6 +83,12 @@ namespace alroVel.Device.WinBle
             if (!(deviceInfo is WinBleDeviceInfo bleInfo) || IsDeviceCreated(deviceInfo))
             {
                 return null;
+            }
+
+            // An info with no hint, such as one converted from an old WinBLE info, is typed as a scan types it.
+            if (bleInfo.DeviceTypeHint == WinBleDeviceType.General)
+            {
+                bleInfo.DeviceTypeHint = TypeHint(bleInfo);
             }
 
             var device = new WinBleDevice(bleInfo);
@@ -157,6 +165,18 @@ namespace alroVel.Device.WinBle
         }
 
         /// <summary>
+        /// The remote control is known by its name, any other device by its services.
+        /// </summary>
+        private static WinBleDeviceType TypeHint(WinBleDeviceInfo info)
+        {
+            if (info.DeviceName?.ToLower().Contains(RemoteControBleController.DeviceNameLowerCase) == true)
+            {
+                return WinBleDeviceType.OSyncRemoteControl;
+            }
+            return serviceHints.FirstOrDefault(h => info.Services.Contains(h.Service)).Hint;
+        }
+
+        /// <summary>
         /// While scanning, a device heard is reported with the type hint of its services (the
         /// remote control by its name); one whose hint fits the trainer class scanned for stands for
         /// that trainer type.
@@ -168,15 +188,7 @@ namespace alroVel.Device.WinBle
                 return;
             }
 
-            if (info.DeviceName?.ToLower().Contains(RemoteControBleController.DeviceNameLowerCase) == true)
-            {
-                info.DeviceTypeHint = WinBleDeviceType.OSyncRemoteControl;
-            }
-            else
-            {
-                info.DeviceTypeHint = serviceHints.FirstOrDefault(h => info.Services.Contains(h.Service)).Hint;
-            }
-
+            info.DeviceTypeHint = TypeHint(info);
             bool trainer = discoverTrainerType != null && trainerHints.TryGetValue(discoverTrainerType.TrainerClass, out var hints) && hints.Contains(info.DeviceTypeHint);
             AddDiscoveredItem(info, trainer ? discoverTrainerType : null);
         }
