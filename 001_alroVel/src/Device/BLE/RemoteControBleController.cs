@@ -12,6 +12,11 @@ namespace alroVel.Device.BLE
         public const string DeviceNameLowerCase = "multiremote";
         public const string ManufactureNameLowerCase = "o_synce";
 
+        /// <summary>
+        /// A remote control is known by its name, whichever BLE stack hears it.
+        /// </summary>
+        public static bool IsRemoteControlName(string deviceName) => deviceName?.ToLower().Contains(DeviceNameLowerCase) == true;
+
         public RemoteControBleController(BleDeviceBase device) : base(device)
         {
 

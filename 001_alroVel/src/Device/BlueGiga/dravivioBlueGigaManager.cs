@@ -256,8 +256,7 @@ namespace alroVel.Device.BlueGiga
             if (IsDeviceCreated(value))
                 return;
 
-            // The remote control is known by its name, as on Windows BLE.
-            value.IsRemoteControl = value.DeviceName?.ToLower().Contains(RemoteControBleController.DeviceNameLowerCase) == true;
+            value.IsRemoteControl = RemoteControBleController.IsRemoteControlName(value.DeviceName);
 
             // When a trainer type is set, a device failing the trainer filter is still tested
             // against the sensor filter and added without a trainer type.

@@ -169,7 +169,7 @@ namespace alroVel.Device.WinBle
         /// </summary>
         private static WinBleDeviceType TypeHint(WinBleDeviceInfo info)
         {
-            if (info.DeviceName?.ToLower().Contains(RemoteControBleController.DeviceNameLowerCase) == true)
+            if (RemoteControBleController.IsRemoteControlName(info.DeviceName))
             {
                 return WinBleDeviceType.OSyncRemoteControl;
             }
