@@ -108,12 +108,12 @@ public class RouteObject : MonoBehaviour {
 
             foreach (Renderer m in renderers)
             {
-                // sharedMaterial is written, so every renderer sharing this material gets the same
-                // alpha.
-                Color color = m.sharedMaterial.color;
+                // The renderer's own material is written, so objects sharing a material fade
+                // apart and the material asset stays as it is.
+                Color color = m.material.color;
                 color.a = aplha;
 
-                m.sharedMaterial.color = color;
+                m.material.color = color;
             }
         }
         else

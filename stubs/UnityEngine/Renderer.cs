@@ -10,11 +10,18 @@ namespace UnityEngine
 
         public Material sharedMaterial { get; set; }
 
-        // Unity would hand this renderer its own copy of the material when read; with nothing drawn
-        // the stand-in keeps one material for both.
+        private Material instance;
+
+        // As in Unity, the first read gives this renderer its own copy of the shared material,
+        // which it uses from then on.
         public Material material
         {
-            get { return sharedMaterial; }
+            get
+            {
+                if (sharedMaterial != null && sharedMaterial != instance)
+                    sharedMaterial = instance = new Material { color = sharedMaterial.color };
+                return sharedMaterial;
+            }
             set { sharedMaterial = value; }
         }
 

@@ -38,6 +38,9 @@ namespace Scripts.Tests
             var farAhead = Place(5200, -1, 0);
             var aside = Place(300, -1, 600);
             var near = Place(300, -1, 0);
+            // One sharing the gate's material, shown from 30 frames before it is reached.
+            var twin = Place(100, 70, 0);
+            twin.GetComponent<MeshRenderer>().sharedMaterial = gate.GetComponent<MeshRenderer>().sharedMaterial;
 
             scene.Initialize(new SetRouteData
             {
@@ -68,6 +71,7 @@ namespace Scripts.Tests
             Assert.Equal(0f, renderer.sharedMaterial.color.a);
             Frames(85);
             Assert.Equal(0.5f, renderer.sharedMaterial.color.a, 4);
+            Assert.Equal(1f, twin.GetComponent<MeshRenderer>().sharedMaterial.color.a, 4);
             Frames(95);
             Assert.Equal(1f, renderer.sharedMaterial.color.a, 4);
 

@@ -55,7 +55,8 @@ namespace Scripts.Tests
             var rider = new RouteRealRider(new AddRiderData { userId = 7, name = "Ann", weight = 60, bikeWeight = 8, mainTrainingFilePath = file });
             Assert.True(controller.AddRealRider(rider));
             Assert.False(controller.AddRealRider(new RouteRealRider(new AddRiderData { userId = 7, weight = 60, bikeWeight = 8 })));
-            Assert.True(controller.AddRealRider(new RouteRealRider(new AddRiderData { userId = 8, weight = 80, bikeWeight = 8 })));
+            var secondFile = Path.Combine(folder, "second.json");
+            Assert.True(controller.AddRealRider(new RouteRealRider(new AddRiderData { userId = 8, weight = 80, bikeWeight = 8, mainTrainingFilePath = secondFile })));
             Assert.Same(rider, controller.MainRider);
             Assert.Equal(2, controller.RealRiders.Count);
 
@@ -80,6 +81,7 @@ namespace Scripts.Tests
             Ride(controller, rider, 31);
             var backup = ReadActivity(file);
             Assert.InRange((double)backup["movingTime"], 30, 31);
+            Assert.Equal(8, (int)ReadActivity(secondFile)["userID"]);
             Ride(controller, rider, 40);
             controller.FinishRide();
             Assert.True(controller.Training.IsFinished);

@@ -437,16 +437,19 @@ namespace Assets.Scripts.Trainings.Controllers
 
                     // Only the file write runs on the task; the Activity is built on the calling
                     // thread first. A backup requested while the previous write is still running
-                    // is dropped, not queued.
+                    // is queued after it, so each rider's backup is written.
                     if (async)
                     {
-                        // Do not initialize backup task if previous not completed
                         if (backupTask == null || backupTask.IsCompleted)
                         {
                             backupTask = Task.Run(() =>
                             {
                                 WriteActivity(backupActivity, filePath);
                             });
+                        }
+                        else
+                        {
+                            backupTask = backupTask.ContinueWith(t => WriteActivity(backupActivity, filePath));
                         }
                     }
                     else
@@ -467,7 +470,7 @@ namespace Assets.Scripts.Trainings.Controllers
                         }
                     }
 
-                    // Set after every save, including synchronous ones and dropped background
+                    // Set after every save, including synchronous ones and queued background
                     // writes, so the 30 s backup interval restarts from here.
                     lastSaveActivityRunningTime = Training.RunningTime;
                 }
