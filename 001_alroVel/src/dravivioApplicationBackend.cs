@@ -391,7 +391,9 @@ namespace alroVel
         /// </summary>
         public void PublishStartupMessages()
         {
-            heldMessages = false;
+            // The switch is made under the list's lock, so no message is added while it is read.
+            lock (holdMessages)
+                heldMessages = false;
             foreach (var msg in holdMessages)
                 PublishMessage(msg);
 
@@ -412,13 +414,17 @@ namespace alroVel
         internal void PublishMessage(object message)
         {
             // While messages are held, each one is only queued; PublishStartupMessages raises them.
-            if (heldMessages)
+            var held = holdMessages;
+            if (heldMessages && held != null)
             {
-                lock (holdMessages)
+                lock (held)
                 {
-                    holdMessages.Add(message);
+                    if (heldMessages)
+                    {
+                        held.Add(message);
+                        return;
+                    }
                 }
-                return;
             }
 
             // Raised on the static LastInstance's event, not this instance's.

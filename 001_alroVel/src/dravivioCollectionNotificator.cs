@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Linq;
 using alroVel;
 using System.Threading;
 using alroVel.Synchronization;
@@ -163,19 +164,24 @@ namespace alroVel
         }
         
         /// <summary>
-        /// Raises no ItemRemoved event and leaves the PropertyChanged subscriptions on the items.
+        /// Raises no ItemRemoved event, but drops the PropertyChanged subscriptions on the items.
         /// </summary>
         public virtual void Clear()
         {
+            T[] cleared;
             rwLockList.EnterWriteLock();
             try
             {
+                cleared = internalList.ToArray();
                 internalList.Clear();
             }
             finally
             {
                 rwLockList.ExitWriteLock();
             }
+
+            foreach (var noti in cleared.OfType<INotifyPropertyChanged>())
+                noti.PropertyChanged -= propChanger_PropertyChanged;
         }
 
         public bool Contains(T item)

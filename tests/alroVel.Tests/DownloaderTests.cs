@@ -27,13 +27,23 @@ namespace alroVel.Tests
         [Fact]
         public async Task ConditionalGetWritesViaPartFileAndKeepsFileOn304AndOnError()
         {
-            bool fail = false;
+            bool fail = false, cut = false;
             string ifNoneMatch = null;
             var lastModified = new DateTime(2024, 3, 1, 12, 0, 0, DateTimeKind.Utc);
             using var server = new HttpTestServer(async ctx =>
             {
                 ifNoneMatch = ctx.Request.Headers["If-None-Match"];
                 if (fail) { ctx.Response.StatusCode = 500; return; }
+                if (cut)
+                {
+                    // A new version whose body breaks off halfway.
+                    ctx.Response.Headers["ETag"] = "\"v2\"";
+                    ctx.Response.ContentLength64 = 10;
+                    await ctx.Response.OutputStream.WriteAsync(Encoding.ASCII.GetBytes("hello"));
+                    await ctx.Response.OutputStream.FlushAsync();
+                    ctx.Response.Abort();
+                    return;
+                }
                 ctx.Response.Headers["ETag"] = "\"v1\"";
                 ctx.Response.Headers["Last-Modified"] = lastModified.ToString("R");
                 if (ifNoneMatch == "\"v1\"") { ctx.Response.StatusCode = 304; return; }
@@ -61,6 +71,14 @@ namespace alroVel.Tests
             Assert.Equal(DownloaderResultStatus.HttpError, result.Status);
             Assert.False(File.Exists(file + ".part"));
             Assert.Equal("hello", File.ReadAllText(file));
+
+            // A body cut short keeps the file and is not taken for the new version next time.
+            (fail, cut) = (false, true);
+            Assert.True((await downloader.DownloadAsync()).IsError);
+            Assert.Equal("hello", File.ReadAllText(file));
+            cut = false;
+            await downloader.DownloadAsync();
+            Assert.Null(ifNoneMatch);
         }
 
         [Fact]
@@ -108,6 +126,16 @@ namespace alroVel.Tests
             Assert.StartsWith("bytes=4-", range);
             Assert.Equal(Content, File.ReadAllText(file));
             Assert.Equal(10, downloader.CurrectSize);
+
+            // A server that ignores the range sends the whole file, which replaces the part.
+            File.WriteAllText(file, "0123");
+            var whole = new TaskCompletionSource();
+            var wholeGate = new TaskCompletionSource();
+            using var wholeServer = new HttpTestServer(async ctx => { await wholeGate.Task; await Write(ctx.Response, Content); });
+            new dravivioDownloaderToFile(wholeServer.Url + "video", file, 10).DownloadSuccess += d => whole.TrySetResult();
+            wholeGate.SetResult();
+            await whole.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(Content, File.ReadAllText(file));
         }
 
         [Fact]
@@ -142,6 +170,17 @@ namespace alroVel.Tests
             cancelGate.SetResult();
             await failed.Task.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.IsAssignableFrom<OperationCanceledException>(cancelled.DownloadException);
+
+            // Resumed before the paused transfer has stopped, the download goes on once it has.
+            var resumedSuccess = new TaskCompletionSource();
+            var resumeGate = new TaskCompletionSource();
+            using var resumeServer = RangeServer(() => resumeGate.Task);
+            var resumed = new dravivioDownloaderToFile(resumeServer.Url + "video", Path.Combine(dir, "resumed.mp4"), 10);
+            resumed.DownloadSuccess += d => resumedSuccess.TrySetResult();
+            resumed.Pause();
+            resumed.Resume();
+            resumeGate.SetResult();
+            await resumedSuccess.Task.WaitAsync(TimeSpan.FromSeconds(10));
         }
     }
 }

@@ -42,6 +42,24 @@ namespace alroVel.Tests
             Assert.Equal(2, list.RemoveAll(i => i.Id > 0));
             Assert.Empty(list);
             Assert.Equal(3, removed.Count);
+
+            // Clear lets go of the items: a cleared one's changes are no longer forwarded, and a
+            // re-added one's once.
+            var items = new dravivioCollectionNotificator<Notifying>();
+            int changes = 0;
+            items.ItemChanged += (s, e) => changes++;
+            var item = new Notifying();
+            items.Add(item);
+            items.Clear();
+            item.Change();
+            items.Add(item);
+            item.Change();
+            Assert.Equal(1, changes);
+        }
+
+        class Notifying : dravivioPropertyChangeNotificator
+        {
+            public void Change() => OnPropertyChanged("Value");
         }
 
         [Fact]

@@ -141,6 +141,8 @@ namespace alroVel.Tests
             old.SupportedServices.Add(new dravivioDeviceWinBLEService { ServiceGUID = BleApi.GUID_TECHNOGYM.ToString() });
             old.AddSupportedAttribute(dravivioAttribute.Power);
             config.Devices.Add(old);
+            // One whose ID is too short to hold an address is dropped.
+            config.Devices.Add(new dravivioDeviceWinBleInfo { DeviceName = "Short", DeviceID = new dravivioDeviceID("C8FD19") });
             ManagementRepository.Add("Win32_PnPEntity", new Dictionary<string, object> { ["DeviceID"] = @"SWD\RADIO\BLUETOOTH_001A7DDA7113" });
             manager = new dravivioDeviceMainManager(config);
             var info = (WinBleDeviceInfo)config.Devices.Single();

@@ -87,7 +87,11 @@ namespace alroVel.Tests
             data();
             Assert.Equal(slope, BleRig.NextWrite(writes));
 
+            // The confirmed power asked for again before the slope's echo takes power mode back.
+            BleRig.Run(device, SetPower, 250);
             peripheral.Notify(Sim, new byte[] { 0xE9, 0x01, 55, 0 });
+            Assert.Equal(new byte[] { 0x00, 0x01, 250, 0 }, BleRig.NextWrite(writes));
+            peripheral.Notify(Sim, new byte[] { 0x00, 0x01, 250, 0 });
             device.Settings = new dravivioDeviceUserDefinedEnvironment(new dravivioUser { Weight = 70 }, new dravivioBike { Weight = 9 });
             BleRig.Run(device, SetSlope, -4.2f);
             data();

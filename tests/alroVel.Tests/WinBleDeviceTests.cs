@@ -70,11 +70,21 @@ namespace alroVel.Tests
             peripheral.Passkey = "048213";
             BlePeripherals.Register(peripheral);
 
-            uint passkey = 111111;
+            uint passkey = 0;
             bool? bonded = null;
             var device = new WinBleDevice(new WinBleDeviceInfo(peripheral.DeviceId) { DeviceName = peripheral.Name }, true);
-            device.PairingPasskeyRequest += d => ((WinBleDevice)d).EnterPairingPasskey(passkey);
             device.BondingFinished += (d, ok) => bonded = ok;
+            // With nobody to give the passkey the pairing is declined, and so it is when the user
+            // disconnects instead of giving it.
+            device.Connect();
+            BleRig.WaitFor(() => bonded == false && device.ConnectionStatus == dravivioDeviceConnectionStatus.Disconnected);
+            device.PairingPasskeyRequest += d => { if (passkey == 0) device.Disconnect(); else device.EnterPairingPasskey(passkey); };
+            bonded = null;
+            device.Connect();
+            BleRig.WaitFor(() => bonded == false && device.ConnectionStatus == dravivioDeviceConnectionStatus.Disconnected);
+
+            passkey = 111111;
+            bonded = null;
             device.Connect();
             BleRig.WaitFor(() => bonded != null);
             Assert.False(bonded);

@@ -8,6 +8,7 @@ namespace alroVel.Device
         Right,
         RightLong,
         Middle,
+        MiddleLong,
         Space
     }
 

@@ -76,9 +76,18 @@ namespace alroVel.Downloader {
 
 					// The output stream is created only on a success status, so a 304 or an error
 					// response never truncates existing output.
-					using( Stream outStream = CreateOutStream() ) {
-						OutStream = outStream;
-						await response.Content.CopyToAsync( outStream );
+					try {
+						using( Stream outStream = CreateOutStream() ) {
+							OutStream = outStream;
+							await response.Content.CopyToAsync( outStream );
+						}
+					}
+					catch {
+						// The new validators describe data that did not arrive whole, so the next
+						// call asks unconditionally.
+						ETag = null;
+						LastModified = null;
+						throw;
 					}
 				}
 				return DownloaderResult.CreateDownloaded();
@@ -93,7 +102,7 @@ namespace alroVel.Downloader {
 				if( log.IsDebugEnabled ) {
 					log.Debug( $"Operation cancelled for: {RequestUri} detail: {exception.Message}" );
 				}
-				return DownloaderResult.CreateCached();
+				return DownloaderResult.CreateError( DownloaderResultStatus.HttpError, exception.Message );
 			}
 			catch( IOException exception ) {
 				log.Warn( $"Cannot write file: {GetOutStreamName()}", exception );

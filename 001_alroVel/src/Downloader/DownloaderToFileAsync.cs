@@ -32,7 +32,12 @@ namespace alroVel.Downloader {
 			// On NotModified or on error, the partial temp file is removed and the existing target
 			// stays as it is.
 			if( result.Status == DownloaderResultStatus.Downloaded ) {
-				MoveTmpFile();
+				if( !MoveTmpFile() ) {
+					// The target does not hold the new data, so its validators go too.
+					ETag = null;
+					LastModified = null;
+					result = DownloaderResult.CreateError( DownloaderResultStatus.IOError, $"Cannot replace: {FilePath}" );
+				}
 			}
 			else {
 				DeleteTmpFile();
@@ -92,14 +97,16 @@ namespace alroVel.Downloader {
 			}
 		}
 
-		private void MoveTmpFile() {
+		private bool MoveTmpFile() {
 			try {
 				// The target is deleted first because File.Move throws if the destination exists.
 				File.Delete( FilePath );
 				File.Move( TmpFilePath, FilePath );
+				return true;
 			}
 			catch( Exception exception ) {
 				log.Error( $"MoveTmpFile failed for: {TmpFilePath}", exception );
+				return false;
 			}
 		}
 

@@ -69,6 +69,11 @@ namespace alroVel.Downloader {
 		private CancellationTokenSource _downloadCancelation;
 
 		private volatile bool paused = false;
+		/// <summary>
+		/// Set when Resume comes while the paused transfer is still stopping; that transfer then
+		/// starts the next one.
+		/// </summary>
+		private volatile bool restart = false;
 		public bool IsPaused { get { return paused; } }
 
 		public Exception DownloadException {
@@ -130,6 +135,7 @@ namespace alroVel.Downloader {
 			// At most one transfer runs at a time. The token source is cleared in the finally
 			// block of DownloadAsync.
 			if( _downloadCancelation != null ) {
+				restart = _downloadCancelation.IsCancellationRequested;
 				log.Warn( "Previous download not finished yet." );
 				return;
 			}
@@ -148,6 +154,8 @@ namespace alroVel.Downloader {
 			if( currentSize > MAX_SIZE ) {
 				//Strange file so big 
 				log.Error( $"Cannot download more than 1TB, url: {fileURL}" );
+				_downloadCancelation?.Dispose();
+				_downloadCancelation = null;
 				CallEvent( _DownloadSuccess, this );
 				return;
 			}
@@ -158,6 +166,10 @@ namespace alroVel.Downloader {
 				// bound is MAX_SIZE rather than the file length.
 				webRequest.AddRange( currentSize, MAX_SIZE );
 				using( var response = await webRequest.GetResponseAsync() ) {
+					// A server that ignores the range sends the whole file, which then replaces the
+					// bytes already present.
+					if( ( (HttpWebResponse)response ).StatusCode != HttpStatusCode.PartialContent )
+						currentSize = 0;
 					using( var outputWriter = new BinaryWriter( GetOutputStream() ) ) {
 						if( response.ContentLength < 0 )
 							TotalSize = -1;
@@ -183,9 +195,9 @@ namespace alroVel.Downloader {
 				}
 			}
 			catch( Exception e ) {
-				// A cancellation caused by Pause reports only a status change, not a failure.
-				// Cancelling without pausing is treated as a failure.
-				if( ct.IsCancellationRequested && paused ) {
+				// A cancellation caused by Pause reports only a status change, not a failure, also
+				// when Resume came meanwhile. Cancelling without pausing is treated as a failure.
+				if( ct.IsCancellationRequested && ( paused || restart ) ) {
 					CallEvent( _DownloadStatusChanged, this );
 					return;
 				}
@@ -196,6 +208,10 @@ namespace alroVel.Downloader {
 			finally {
 				_downloadCancelation?.Dispose();
 				_downloadCancelation = null;
+				if( restart ) {
+					restart = false;
+					StartDownloading();
+				}
 			}
 			// A size mismatch is only logged; success is still raised.
 			if( TotalSize >= 0 && currentSize != TotalSize ) {

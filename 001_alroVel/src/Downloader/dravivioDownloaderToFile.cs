@@ -26,8 +26,9 @@ namespace alroVel.Downloader {
 
 		protected override Stream GetOutputStream() {
 			// Append mode together with the seek to the end keeps writes after the bytes that are
-			// already present. FileShare.Read lets readers see the partial file.
-			var stream = new FileStream( file.FullName, FileMode.Append, FileAccess.Write, FileShare.Read );
+			// already present; with none to keep the file starts empty. FileShare.Read lets readers
+			// see the partial file.
+			var stream = new FileStream( file.FullName, currentSize > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.Read );
 			stream.Seek( 0, System.IO.SeekOrigin.End );
 			return stream;
 		}

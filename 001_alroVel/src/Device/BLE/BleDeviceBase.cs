@@ -27,9 +27,9 @@ namespace alroVel.Device.BLE {
                 // controller would drive a different device than the one exposing it.
                 if (value != null && !Equals(value.Device))
                     throw new System.ArgumentException("Try to set up device controller, that is assigned with other device then this. This will produce unexpected behavior");
-                // Clearing the controller detaches the handler first, so the old controller can no
-                // longer call back into this device.
-                if (value == null && controller != null) controller.SupportedCommandsChanged -= SupportedCommandsChangedHandler;
+                // The old controller's handler is detached first, so it can no longer call back
+                // into this device.
+                if (controller != null) controller.SupportedCommandsChanged -= SupportedCommandsChangedHandler;
                 controller = value;
                 if (controller != null) {
                     // Supported commands are refreshed right away, before subscribing, so the

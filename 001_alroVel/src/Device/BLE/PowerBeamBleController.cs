@@ -174,11 +174,10 @@ namespace alroVel.Device.BLE
                         // receive 10, 9           
                         if (data[2] == 10 || data[2] == 0)
                         {
-                            if (data[3] == 0x10)
+                            // Until the go calibration message (status 5) is sent, the reply
+                            // holds no phase.
+                            if (data[3] == 0x10 && modeInternalStatus == 5)
                             {
-                                if (modeInternalStatus != 5) // go calibration message not sent
-                                    return;
-
                                 // data[9] gives the phase: 4 means coasting, 5 means done and 6
                                 // means failed. Other values leave the state unchanged.
                                 switch (data[9])
@@ -264,6 +263,7 @@ namespace alroVel.Device.BLE
                     FinishCommandWithResult(cmd, new dravivioDeviceCommandResult<dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus>(true, calibrationStatus));
                     break;
                 case dravivioDeviceCommandType.StartRollDownCalibration:
+                    lock (this)
                     if (calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Coast ||
                         calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init ||
                         calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Progress)
@@ -281,6 +281,7 @@ namespace alroVel.Device.BLE
                     }
                     break;
                 case dravivioDeviceCommandType.StopRollDownCalibration:
+                    lock (this)
                     if (calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Coast ||
                         calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init ||
                         calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Progress)

@@ -50,8 +50,7 @@ namespace alroVel.Device.BLE
                     }
                     if ((data[0] & 0x20) > 0)
                     {
-                        // Bit 0x20 raises Middle, the same action as 0x02.
-                        onRemoteControlAction.Call(new object[] { this, RemoteControlActionType.Middle });
+                        onRemoteControlAction.Call(new object[] { this, RemoteControlActionType.MiddleLong });
                     }
                     if ((data[0] & 0x40) > 0)
                     {

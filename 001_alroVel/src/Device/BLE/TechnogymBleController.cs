@@ -112,9 +112,10 @@ namespace alroVel.Device.BLE {
                     if (cmd.Parameter == null) return false;
                     // The parameter must be a boxed int for this unboxing cast to succeed.
                     var rawPower = RawPower((int) cmd.Parameter);
-                    // A value the trainer already confirmed is not resent; only a differing
-                    // request resets the gap timer to force an immediate send.
-                    if (targetPowerOnDevice != rawPower) {
+                    // A value the trainer already confirmed is not resent while power mode holds;
+                    // a differing request, or one leaving slope mode, resets the gap timer to force
+                    // an immediate send.
+                    if (targetPowerOnDevice != rawPower || targetPower == null) {
                         targetSlope = null; // Deactivate slope mode
                         targetPower = RawPower((int) cmd.Parameter);
                         // Zero timestamp makes elapsed time exceed the minimal gap on the next
@@ -133,7 +134,7 @@ namespace alroVel.Device.BLE {
                     var rawSlope = RawSlope((float) cmd.Parameter);
                     // Comparison is on the raw tenths value, so 2.04% and 2.0% both give 20 and
                     // count as equal.
-                    if (targetSlopeOnDevice != rawSlope) {
+                    if (targetSlopeOnDevice != rawSlope || targetSlope == null) {
                         targetPower = null; // Deactivate resistance mode
                         targetSlope = (float) cmd.Parameter;
                         lastResistanceSetTimestamp = 0; // Set the resistance NOW!

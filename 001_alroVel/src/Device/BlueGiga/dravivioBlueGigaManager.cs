@@ -362,8 +362,8 @@ namespace alroVel.Device.BlueGiga
             byte[] guidBytes = g.ToByteArray();
 
             // Bytes 0 and 1 are the low two bytes of the first GUID field in little-endian order,
-            // so byte 0 is multiplied by 256 as the high byte; bytes 00 18 give 0x0018 = 24.
-            return (ushort)(guidBytes[0] * 256 + guidBytes[1]);
+            // so byte 1 is the high byte; bytes 0D 18 give 0x180D.
+            return (ushort)(guidBytes[1] * 256 + guidBytes[0]);
         }
         public static bool IsShortID(Guid g)
         {

@@ -29,6 +29,7 @@ namespace alroVel.Device.WinBle
         private dravivioWeakEvent<Action<dravivioIBleBondableDevice, bool>> bondingFinished;
         private Task connect = Task.FromResult(false);
         private CancellationTokenSource connectCancellation;
+        private CancellationToken connectToken;
         private dravivioWeakEvent<CharacteristicDataEvent> dataReceived;
         private dravivioDeviceConnectionStatus connectionStatus = dravivioDeviceConnectionStatus.Disconnected;
         private BlockingCollection<string> pairingPinQueue = new BlockingCollection<string>();
@@ -102,29 +103,35 @@ namespace alroVel.Device.WinBle
             SetConnectionStatus(dravivioDeviceConnectionStatus.Connecting);
 
             connectCancellation = new CancellationTokenSource();
-            CancellationToken ct = connectCancellation.Token;
+            CancellationToken ct = connectToken = connectCancellation.Token;
 
             // The token is captured before the task starts so Disconnect can cancel this attempt
-            // even after replacing connectCancellation.
-            Task.Run(() => ConnectAsync(ct), ct);
+            // even after replacing connectCancellation. An attempt that fails ends disconnected.
+            Task.Run(() => ConnectAsync(ct), ct).ContinueWith(t =>
+            {
+                log.Warn($"BLE device connection failed: {BleInfo.DeviceName}", t.Exception.InnerException);
+                if (!ct.IsCancellationRequested)
+                    Disconnect();
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public override void Disconnect()
         {
             base.Disconnect();
 
+            // A running attempt is cancelled even before it has stored a device.
+            if (connectCancellation != null)
+            {
+                connectCancellation.Cancel();
+                connectCancellation.Dispose();
+                connectCancellation = null;
+            }
+
             // Taking the device out atomically makes teardown run once even if Disconnect is
             // reached from several threads.
             BleDevice tmpDev = Interlocked.Exchange(ref bleDevice, null);
             if (tmpDev != null)
             {
-                if (connectCancellation != null)
-                {
-                    connectCancellation.Cancel();
-                    connectCancellation.Dispose();
-                    connectCancellation = null;
-                }
-
                 // The map is swapped for an empty one so lookups made during teardown find nothing
                 // instead of a disposed characteristic.
                 Dictionary<Guid, BleGattCharacteristic> tmpCharacteristics = characteristics;
@@ -327,12 +334,28 @@ namespace alroVel.Device.WinBle
                 while (pairingPinQueue.TryTake(out dummy)) { }
             }
 
+            // Without a listener no passkey can come, so the pairing is declined.
+            if (pairingPasskeyRequest == null)
+            {
+                return;
+            }
+
+            CancellationToken ct = connectToken;
             needFinishPairing = true;
             pairingPasskeyRequest.CallEvent(this);
 
-            // Blocks the pairing callback until EnterPairingPasskey supplies a value; nothing here
-            // ends the wait otherwise.
-            string pin = pairingPinQueue.Take();
+            // Blocks the pairing callback until EnterPairingPasskey supplies a value, or until
+            // Disconnect cancels the connection attempt, which declines the pairing.
+            string pin;
+            try
+            {
+                pin = pairingPinQueue.Take(ct);
+            }
+            catch (OperationCanceledException)
+            {
+                needFinishPairing = false;
+                return;
+            }
             e.Accept(pin);
             e.Complete();
         }
@@ -396,6 +419,13 @@ namespace alroVel.Device.WinBle
                 return;
             }
 
+            // A Disconnect during the pairing leaves the device unused.
+            if (ct.IsCancellationRequested)
+            {
+                BleDevice.DisposeImmediatelly(ref newDev);
+                return;
+            }
+
             // Status is set before the device is stored, so a ConnectionStatusChanged event fired
             // later is matched against this device.
             SetConnectionStatus(newDev.IsConnected ? dravivioDeviceConnectionStatus.Connected : dravivioDeviceConnectionStatus.Connecting);
@@ -452,20 +482,23 @@ namespace alroVel.Device.WinBle
                 {
                     lock (characteristics)
                     {
-                        characteristics.Clear();
+                        // The map is filled aside and then replaces the old one, so callers on
+                        // other threads never read it while it changes.
+                        var found = new Dictionary<Guid, BleGattCharacteristic>();
 
                         foreach (BleGattCharacteristic c in discoveredCharacteristics)
                         {
                             // When several services expose the same normalized UUID, the first one
                             // found is kept.
-                            if (!characteristics.ContainsKey(c.NormalizedUuid))
+                            if (!found.ContainsKey(c.NormalizedUuid))
                             {
-                                characteristics.Add(c.NormalizedUuid, c);
+                                found.Add(c.NormalizedUuid, c);
                             }
                         }
 
+                        characteristics = found;
                         log.Info(
-                            $"BLE device created: {deviceName}, id: {deviceId}, #characteristics count: {characteristics.Count}");
+                            $"BLE device created: {deviceName}, id: {deviceId}, #characteristics count: {found.Count}");
                     }
                 }
                 else

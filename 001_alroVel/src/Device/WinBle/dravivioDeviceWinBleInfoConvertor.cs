@@ -51,13 +51,12 @@ namespace alroVel.Device.WinBle
 
         private string ConvertId(string oldAddress)
         {
-            if (radioAddress == null)
+            // GetBluetoothAddress returns null for short IDs, which cannot be mapped.
+            if (radioAddress == null || oldAddress == null)
             {
                 return null;
             }
 
-            // Throws if the old record yields no Bluetooth address, since GetBluetoothAddress
-            // returns null for short IDs.
             oldAddress = oldAddress.ToLowerInvariant();
 
             // BluetoothLE<radio-mac-address>-<device-mac-address>
