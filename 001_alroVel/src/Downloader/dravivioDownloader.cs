@@ -149,17 +149,15 @@ namespace alroVel.Downloader {
 
 		private async void DownloadAsync( CancellationToken ct ) {
 			Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
-			// A resume offset above the limit ends at once and raises the success event without
-			// downloading.
-			if( currentSize > MAX_SIZE ) {
-				//Strange file so big 
-				log.Error( $"Cannot download more than 1TB, url: {fileURL}" );
-				_downloadCancelation?.Dispose();
-				_downloadCancelation = null;
-				CallEvent( _DownloadSuccess, this );
-				return;
-			}
 			try {
+				// A resume offset above the limit ends at once and raises the success event without
+				// downloading; the finally block still frees the transfer's slot.
+				if( currentSize > MAX_SIZE ) {
+					//Strange file so big 
+					log.Error( $"Cannot download more than 1TB, url: {fileURL}" );
+					CallEvent( _DownloadSuccess, this );
+					return;
+				}
 				var webRequest = WebRequest.CreateHttp( new Uri( fileURL ) );
 				webRequest.UserAgent = dravivioUserAgentProvider.UserAgent;
 				// Requests bytes from currentSize onwards so the output is appended. The upper
