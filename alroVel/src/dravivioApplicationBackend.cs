@@ -117,8 +117,7 @@ namespace alroVel
 
             log.Info("ctor");
 
-            DirectoryInfo dirCache= CreateDataSubdir("cache");
-            URLCache = new dravivioURLCache(dirCache);
+            URLCache = new dravivioURLCache(CreateDataSubdir("cache"));
 
             trainerManager = new dravivioTrainerFileBasedManager();
             RouteVideos = new dravivioRouteFileBasedVideoManager();
@@ -160,7 +159,7 @@ namespace alroVel
             lock (syncManager)
             {
                 Routes = new dravivioRouteFileBasedManager(user);
-                Workouts = new dravivioWorkoutFileBaseManager(user);
+                Workouts = new dravivioWorkoutFileBasedManager(user);
                 Activities = new dravivioActivityFileBasedManager(user);
                 Notifications = new dravivioNotificationFileBasedManager(user);
                 Challenges = new dravivioChallengeFileBasedManager(user);

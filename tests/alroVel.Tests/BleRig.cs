@@ -37,7 +37,7 @@ namespace alroVel.Tests
             var device = new WinBleDevice(new WinBleDeviceInfo(peripheral.DeviceId) { DeviceName = peripheral.Name }, tryPairing);
             controller?.Invoke(device);
             device.Connect();
-            WaitFor(() => device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected && device.SupportCharacterictic(ready));
+            WaitFor(() => device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected && device.SupportCharacteristic(ready));
             return device;
         }
 

@@ -82,7 +82,7 @@ namespace alroVel.Tests
             byte[] written = null;
             BleRig.WaitFor(() => { peripheral.Notify(PowerChar, new byte[] { 0, 0, 120, 0 }); return writes.TryTake(out written, 100); });
             Assert.Equal(new byte[] { 0x00, 0x01, 200, 0 }, written);
-            Assert.Equal(120, device.GetCurrectValueByAttribute(dravivioAttribute.Power).Value);
+            Assert.Equal(120, device.GetCurrentValueByAttribute(dravivioAttribute.Power).Value);
 
             Assert.True(manager.DestroyDevice(device));
             Assert.False(manager.DestroyDevice(device));
@@ -159,7 +159,7 @@ namespace alroVel.Tests
             Assert.IsType<EliteBleController>(controller(info(Type(ELITE_SMART1), new Guid[0])));
             var remote = info(null, new Guid[0]);
             remote.IsRemoteControl = true;
-            Assert.IsType<RemoteControBleController>(controller(remote));
+            Assert.IsType<RemoteControlBleController>(controller(remote));
             Assert.IsType<BleDeviceController>(controller(info(null, new Guid[0])));
 
             // A second device for the same device, or one of a trainer class the library doesn't drive, is refused.
@@ -198,7 +198,7 @@ namespace alroVel.Tests
             Assert.True(peripheral.IsPaired);
             Assert.Single(messages);
             peripheral.Notify(Heart, new byte[] { 0, 72 });
-            Assert.Equal(72, device.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value);
+            Assert.Equal(72, device.GetCurrentValueByAttribute(dravivioAttribute.HeartRate).Value);
 
             // Out of range the device drops; back in range the loop connects it again.
             BlePeripherals.Remove(peripheral.DeviceId);

@@ -125,7 +125,7 @@ namespace alroVel.Tests
             await success.Task.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.StartsWith("bytes=4-", range);
             Assert.Equal(Content, File.ReadAllText(file));
-            Assert.Equal(10, downloader.CurrectSize);
+            Assert.Equal(10, downloader.CurrentSize);
 
             // A server that ignores the range sends the whole file, which replaces the part.
             File.WriteAllText(file, "0123");

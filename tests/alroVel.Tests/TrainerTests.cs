@@ -63,7 +63,7 @@ namespace alroVel.Tests
             Assert.True(BleRig.Run(device, SetPower, 200).Success);
             data();
             Assert.Equal(new byte[] { 0x00, 0x01, 200, 0 }, BleRig.NextWrite(writes));
-            Assert.Equal(100, device.GetCurrectValueByAttribute(dravivioAttribute.Power).Value);
+            Assert.Equal(100, device.GetCurrentValueByAttribute(dravivioAttribute.Power).Value);
 
             // No second message before the echo...
             BleRig.Run(device, SetPower, 250);

@@ -35,14 +35,14 @@ namespace alroVel.Tests
             BlePeripherals.Register(peripheral);
 
             device.Connect();
-            BleRig.WaitFor(() => device.SupportCharacterictic(ControlPoint));
+            BleRig.WaitFor(() => device.SupportCharacteristic(ControlPoint));
             Assert.Equal(dravivioDeviceConnectionStatus.Connected, device.ConnectionStatus);
             Assert.Equal(new[] { BleApi.GUID_HEARTRATE, BleApi.GUID_FTMS, unknown }, info.Services);
-            Assert.True(device.SupportCharacterictic(Feature) && device.SupportService(BleApi.GUID_FTMS) && !device.SupportService(unknown));
+            Assert.True(device.SupportCharacteristic(Feature) && device.SupportService(BleApi.GUID_FTMS) && !device.SupportService(unknown));
 
             // Notifications of the subscribed characteristics reach the controller.
             peripheral.Notify(Heart, new byte[] { 0, 72 });
-            Assert.Equal(72, device.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value);
+            Assert.Equal(72, device.GetCurrentValueByAttribute(dravivioAttribute.HeartRate).Value);
             device.ReadCharacteristicData(Feature);
             BleRig.WaitFor(() => received.Contains(Feature));
             Assert.True(device.WriteCharacteristicData(ControlPoint, new byte[] { 0x00 }));
@@ -52,11 +52,11 @@ namespace alroVel.Tests
             Assert.Equal(dravivioDeviceConnectionStatus.Disconnected, device.ConnectionStatus);
             Assert.False(device.WriteCharacteristicData(ControlPoint, new byte[] { 0 }));
             peripheral.Notify(Heart, new byte[] { 0, 80 });
-            Assert.Equal(72, device.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value);
+            Assert.Equal(72, device.GetCurrentValueByAttribute(dravivioAttribute.HeartRate).Value);
 
             // A peripheral going out of range disconnects the device.
             device.Connect();
-            BleRig.WaitFor(() => device.SupportCharacterictic(ControlPoint));
+            BleRig.WaitFor(() => device.SupportCharacteristic(ControlPoint));
             BlePeripherals.Remove(peripheral.DeviceId);
             Assert.Equal(dravivioDeviceConnectionStatus.Disconnected, device.ConnectionStatus);
         }

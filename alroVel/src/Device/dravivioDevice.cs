@@ -15,7 +15,7 @@ namespace alroVel.Device
     {
         private static readonly log4net.ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
 
-        private Dictionary<dravivioAttribute, dravivioDeviceAttributeValue> recorderValues = new Dictionary<dravivioAttribute, dravivioDeviceAttributeValue>();
+        private Dictionary<dravivioAttribute, dravivioDeviceAttributeValue> recordedValues = new Dictionary<dravivioAttribute, dravivioDeviceAttributeValue>();
         private dravivioDeviceConnectionStatus lastConnectionStatus = dravivioDeviceConnectionStatus.Disconnected;
         protected dravivioDeviceCommandType[] supportedCommands;
         protected dravivioIDeviceEnvironment settings;
@@ -107,20 +107,20 @@ namespace alroVel.Device
         {
             devInfo.AddSupportedAttribute(atr);
             var newValue = new dravivioDeviceAttributeValue(this, atr, value, priority);
-            lock (recorderValues)
+            lock (recordedValues)
             {
                 // A stored value is replaced only when it has expired or the new priority is at
                 // least as high. For example, if the old priority is 5 and still valid, a new
                 // priority 3 is dropped.
-                if (recorderValues.ContainsKey(atr))
+                if (recordedValues.ContainsKey(atr))
                 {
-                    var oldVal = recorderValues[atr];
+                    var oldVal = recordedValues[atr];
                     //if actual value is valid and have greated priority value is not writen
                     if (!oldVal.IsValid || oldVal.Priority <= priority)
-                        recorderValues[atr] = newValue;
+                        recordedValues[atr] = newValue;
                 }
                 else
-                    recorderValues[atr] = newValue;
+                    recordedValues[atr] = newValue;
             }
 
             // The event fires even when the stored value was kept, so listeners also see values of
@@ -202,15 +202,15 @@ namespace alroVel.Device
         {
             get
             {
-                lock (recorderValues)
-                    return recorderValues.Values.Where(x => x.IsValid).ToArray();
+                lock (recordedValues)
+                    return recordedValues.Values.Where(x => x.IsValid).ToArray();
             }
         }
 
-        public dravivioDeviceAttributeValue GetCurrectValueByAttribute(dravivioAttribute AttributeType)
+        public dravivioDeviceAttributeValue GetCurrentValueByAttribute(dravivioAttribute AttributeType)
         {
-            lock (recorderValues)
-                return recorderValues.GetValueOrDefault(AttributeType);
+            lock (recordedValues)
+                return recordedValues.GetValueOrDefault(AttributeType);
         }
 
         protected void FinishCommandWithFailResult(dravivioDeviceCommand cmd, string errMessage)

@@ -415,8 +415,7 @@ namespace alroVel.Device
                     continue;
                 if (manager == blueGigaManager && !SwitchUseBlueGiga)
                     continue;
-                bool scanRes = manager.ScanForNewDevices(trainerType);
-                result |= scanRes;
+                result |= manager.ScanForNewDevices(trainerType);
             }
             return result;
         }

@@ -8,7 +8,7 @@ namespace alroVel.Device {
 	public static class dravivioDevicePriorities {
 		/// <summary>
 		/// A higher number wins a conflict. The simulator always loses with -1000. Any source or
-		/// attribute not listed gets 100, which equals DEFAULT_ATTRIBUTE_PRIORITY.
+		/// attribute not listed gets DEFAULT_ATTRIBUTE_PRIORITY.
 		/// </summary>
 		public static int GetPriorityForReader( ReaderSource src, dravivioAttribute attribute ) {
 			if( src == ReaderSource.Simulator )
@@ -112,7 +112,7 @@ namespace alroVel.Device {
 					}
 					break;
 			}
-			return 100;
+			return dravivioPriorityAttributeValue.DEFAULT_ATTRIBUTE_PRIORITY;
 		}
 	}
 }

@@ -50,7 +50,7 @@ namespace alroVel.Downloader {
 		/// <summary>
 		/// Actual Downloaded file size
 		/// </summary>
-		public long CurrectSize {
+		public long CurrentSize {
 			get { return currentSize; }
 		}
 

@@ -28,7 +28,7 @@ namespace alroVel.Synchronization
 
         public DateTime LastSynchronizationTimestamp { get; private set; }
 
-        public bool ShouldBySynchronized
+        public bool ShouldBeSynchronized
         {
             get { return !SynchronizationDisabled && !SynchronizationRunning && DateTime.UtcNow - LastSynchronizationTimestamp >= SynchronizationPeriod; }
         }
@@ -44,11 +44,11 @@ namespace alroVel.Synchronization
         public dravivioISynchronizable[] SubSyncObjects { get; } = new dravivioISynchronizable[0];
 
         /// <summary>
-        /// Synchronizes only when ShouldBySynchronized.
+        /// Synchronizes only when ShouldBeSynchronized.
         /// </summary>
         public bool Synchronize()
         {
-            return ShouldBySynchronized && ForceSynchronize();
+            return ShouldBeSynchronized && ForceSynchronize();
         }
 
         /// <summary>

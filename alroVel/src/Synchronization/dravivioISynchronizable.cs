@@ -25,7 +25,7 @@ namespace alroVel.Synchronization
         /// <summary>
         /// Returns true if synchronization is required
         /// </summary>
-        bool ShouldBySynchronized { get; }
+        bool ShouldBeSynchronized { get; }
 
         /// <summary>
         /// Should be synchronized period
@@ -73,7 +73,7 @@ namespace alroVel.Synchronization
 
         /// <summary>
         /// Records the current time as the last synchronization, which resets the wait before
-        /// ShouldBySynchronized turns true again.
+        /// ShouldBeSynchronized turns true again.
         /// </summary>
         void SetLastSynchronizationTimestamp();
     }

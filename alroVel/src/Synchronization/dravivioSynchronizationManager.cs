@@ -9,7 +9,7 @@ namespace alroVel.Synchronization
 {
     /// <summary>
     /// Holds the synchronizable objects and, once started, synchronizes on a background thread
-    /// each one whose ShouldBySynchronized is true, only while Enabled. Enabling or adding wakes
+    /// each one whose ShouldBeSynchronized is true, only while Enabled. Enabling or adding wakes
     /// the loop; otherwise it looks again after CheckPeriod.
     /// </summary>
     public class dravivioSynchronizationManager : IEnumerable<dravivioISynchronizable>, IDisposable
@@ -78,7 +78,7 @@ namespace alroVel.Synchronization
                 {
                     if (!enabled || disposed)
                         break;
-                    if (item.ShouldBySynchronized)
+                    if (item.ShouldBeSynchronized)
                         item.Synchronize();
                 }
 

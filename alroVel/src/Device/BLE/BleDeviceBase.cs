@@ -8,7 +8,7 @@ namespace alroVel.Device.BLE {
 
         public abstract void ReadCharacteristicData(System.Guid characteristic);
 
-        public abstract bool SupportCharacterictic(System.Guid characteristic);
+        public abstract bool SupportCharacteristic(System.Guid characteristic);
 
         public abstract bool SupportService(System.Guid service);
 

@@ -72,15 +72,15 @@ namespace alroVel.Device.BLE
             {
                 // overwrite mode count if status is not same
                 modeInternalStatus = myStatus;
-                modeIntrnalSendCount = 0;
+                modeInternalSendCount = 0;
 
                 modeInternalLastSend = DateTime.MinValue;
             }
             // The send limit is reached at five writes. After that this status is never sent again
             // unless the status changes.
-            if (DateTime.Now.Subtract(modeInternalLastSend).TotalSeconds < 1 || modeIntrnalSendCount == 5)
+            if (DateTime.Now.Subtract(modeInternalLastSend).TotalSeconds < 1 || modeInternalSendCount == 5)
                 return;
-            modeIntrnalSendCount++;
+            modeInternalSendCount++;
 
             modeInternalLastSend = DateTime.Now;
 
@@ -121,10 +121,10 @@ namespace alroVel.Device.BLE
         /// send. ReceiveData reads modeInternalStatus to know whether status 5 has gone out.
         /// </summary>
         int modeInternalStatus = 0;
-        int modeIntrnalSendCount = 0;
+        int modeInternalSendCount = 0;
         DateTime modeInternalLastSend = DateTime.MinValue;
 
-        public override void ReceiveData(Guid charactrerictic, byte[] data)
+        public override void ReceiveData(Guid characteristic, byte[] data)
         {
 
             lock (this)
@@ -135,7 +135,7 @@ namespace alroVel.Device.BLE
                 {
                     // A missing or invalid speed counts as 0, so Init cannot advance without a
                     // valid reading.
-                    dravivioDeviceAttributeValue speedVal = Device.GetCurrectValueByAttribute(dravivioAttribute.Speed);
+                    dravivioDeviceAttributeValue speedVal = Device.GetCurrentValueByAttribute(dravivioAttribute.Speed);
                     double speed = 0.0;
 
                     if ((speedVal != null) && speedVal.IsValid)
@@ -145,7 +145,7 @@ namespace alroVel.Device.BLE
 
                     // Speed is compared in trainer units, converted with the same factor used for
                     // the required speed.
-                    if ((speed > 30 * BleApi.KMH2TRAINERSPEED) && (calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init))
+                    if ((speed > POWERBEAM_CALIBRATION_REQUIRED_SPEED_KPH * BleApi.KMH2TRAINERSPEED) && (calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init))
                     {
                         calibrationInitTime = DateTime.Now;
                         calibrationStatus = dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Progress;
@@ -162,7 +162,7 @@ namespace alroVel.Device.BLE
                     }
                     
                 }
-                if (charactrerictic == BleApi.GUID_CHAR_CYCLEOPS_CONTROLPOINT)
+                if (characteristic == BleApi.GUID_CHAR_CYCLEOPS_CONTROLPOINT)
                 {
                     if (calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init ||
                     calibrationStatus == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Progress ||
@@ -231,7 +231,7 @@ namespace alroVel.Device.BLE
             }
 
             // The base class always sees the packet, whatever the calibration state.
-            base.ReceiveData(charactrerictic, data);
+            base.ReceiveData(characteristic, data);
         }
 
         public override bool StartCommand(dravivioDeviceCommand cmd)
@@ -240,8 +240,7 @@ namespace alroVel.Device.BLE
             // here return true, since they are left to the base class.
             if (!base.StartCommand(cmd))
                 return false;
-            dravivioDeviceCommandType type = cmd.CommandType;
-            switch (type)
+            switch (cmd.CommandType)
             {
                 case dravivioDeviceCommandType.GetRollDownCalibrationType:
                     FinishCommandWithResult(cmd, new dravivioDeviceCommandResult<dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationType>(true, dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationType.KeepSpeed));
@@ -300,7 +299,7 @@ namespace alroVel.Device.BLE
                     FinishCommandWithResult(cmd, new dravivioDeviceCommandResult<float>(true, (float)POWERBEAM_CALIBRATION_REQUIRED_TIME));
                     break;
                 case dravivioDeviceCommandType.GetRollDownCalibrationSpeed:
-                    dravivioDeviceAttributeValue speedVal = Device.GetCurrectValueByAttribute(dravivioAttribute.Speed);
+                    dravivioDeviceAttributeValue speedVal = Device.GetCurrentValueByAttribute(dravivioAttribute.Speed);
                     double speed = 0.0;
 
                     if ((speedVal != null) && speedVal.IsValid)

@@ -345,7 +345,7 @@ namespace alroVel.Device.BLE {
             // Only one control point operation may be in flight; a new one waits for the echo or
             // the timeout.
             return Device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected && runningCPOperation == null &&
-                   Device?.SupportCharacterictic(BleApi.GUID_CHAR_TECHNOGYM_ST_SIMULATION) == true;
+                   Device?.SupportCharacteristic(BleApi.GUID_CHAR_TECHNOGYM_ST_SIMULATION) == true;
         }
 
         /// <summary>

@@ -81,7 +81,7 @@ namespace alroVel.Device.BlueGiga
 
             foreach (dravivioDevice dev in GetDevices())
             {
-                ((dravivioDeviceBlueGiga)dev).Connect();
+                dev.Connect();
             }
         }
 
@@ -121,7 +121,7 @@ namespace alroVel.Device.BlueGiga
             if (infoBlueGiga.RepresentedTrainerInfo == null)
             {
                 if (infoBlueGiga.IsRemoteControl == true)
-                    new RemoteControBleController(newDevice);
+                    new RemoteControlBleController(newDevice);
                 else
                     new BleDeviceController(newDevice);
             }
@@ -164,7 +164,7 @@ namespace alroVel.Device.BlueGiga
                     // A device advertising the InRide power service gets the InRide controller;
                     // without it the FTMS controller is used.
                     if (infoBlueGiga.Services.Contains(BleApi.GUID_KINETIC_IN_RIDE_POWERSERVICE) == true)
-                        new KineticInRidBleController(newDevice);
+                        new KineticInRideBleController(newDevice);
                     else
                         new FtmsBleController(newDevice);
                 }
@@ -173,7 +173,7 @@ namespace alroVel.Device.BlueGiga
                     // KINETIC_SMART devices with the smart power service also get the InRide
                     // controller.
                     if (infoBlueGiga.Services.Contains(BleApi.GUID_KINETIC_SMART_POWERSERVICE) == true)
-                        new KineticInRidBleController(newDevice);
+                        new KineticInRideBleController(newDevice);
                     else
                         new KineticSmartBleController(newDevice);
                 }
@@ -256,7 +256,7 @@ namespace alroVel.Device.BlueGiga
             if (IsDeviceCreated(value))
                 return;
 
-            value.IsRemoteControl = RemoteControBleController.IsRemoteControlName(value.DeviceName);
+            value.IsRemoteControl = RemoteControlBleController.IsRemoteControlName(value.DeviceName);
 
             // When a trainer type is set, a device failing the trainer filter is still tested
             // against the sensor filter and added without a trainer type.
@@ -357,7 +357,7 @@ namespace alroVel.Device.BlueGiga
             }
         }
 
-        public static ushort GetGuidSHortID(Guid g)
+        public static ushort GetGuidShortID(Guid g)
         {
             byte[] guidBytes = g.ToByteArray();
 
@@ -379,18 +379,18 @@ namespace alroVel.Device.BlueGiga
         /// Passes only when every required service is advertised and no banned service is; empty
         /// arrays put no limit on that side, so two empty arrays accept any device.
         /// </summary>
-        private bool CheckScanFilter(dravivioDeviceInfoBlueGiga devInfo, Guid[] requiredServises, Guid[] bannedServices)
+        private bool CheckScanFilter(dravivioDeviceInfoBlueGiga devInfo, Guid[] requiredServices, Guid[] bannedServices)
         {
             // Returns on the first missing required service, so the banned list is checked only
             // after all required services are found.
-            foreach (Guid s in requiredServises)
+            foreach (Guid s in requiredServices)
             {
                 // Short-ID entries match any advertised service whose first field ends in the same
                 // 16 bits, whatever its remaining bytes; other GUIDs must match exactly.
                 if(IsShortID(s))
                 {
-                    ushort sID = GetGuidSHortID(s);
-                    if (devInfo.Services.Count(obj=> GetGuidSHortID(obj)== sID)==0)
+                    ushort sID = GetGuidShortID(s);
+                    if (devInfo.Services.Count(obj=> GetGuidShortID(obj)== sID)==0)
                         return false;
                 }
                 else
@@ -404,8 +404,8 @@ namespace alroVel.Device.BlueGiga
             {
                 if (IsShortID(s))
                 {
-                    ushort sID = GetGuidSHortID(s);
-                    if (devInfo.Services.Count(obj => GetGuidSHortID(obj) == sID) > 0)
+                    ushort sID = GetGuidShortID(s);
+                    if (devInfo.Services.Count(obj => GetGuidShortID(obj) == sID) > 0)
                         return false;
                 }
                 else

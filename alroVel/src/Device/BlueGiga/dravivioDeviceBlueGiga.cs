@@ -127,7 +127,7 @@ namespace alroVel.Device.BlueGiga
             return Controller?.StartCommand(cmd) ?? false;
         }
 
-        public override bool SupportCharacterictic(Guid characteristic)
+        public override bool SupportCharacteristic(Guid characteristic)
         {
             return characteristics.Any(c => c.Characteristic == characteristic);
         }
@@ -155,7 +155,7 @@ namespace alroVel.Device.BlueGiga
         public override bool WriteCharacteristicData(Guid characteristic, byte[] data, bool withResponse, bool wait)
         {
             int handle = connection;
-            if (handle < 0 || !SupportCharacterictic(characteristic))
+            if (handle < 0 || !SupportCharacteristic(characteristic))
                 return false;
             Task<bool> write = Task.Run(() => hw.Write(handle, characteristic, data));
             return !wait || write.Result;

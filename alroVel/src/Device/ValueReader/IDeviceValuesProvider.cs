@@ -13,6 +13,6 @@ namespace alroVel.Device.ValueReader
 
         dravivioDeviceAttributeValue[] CurrentValues { get; }
 
-        dravivioDeviceAttributeValue GetCurrectValueByAttribute(dravivioAttribute AttributeType);
+        dravivioDeviceAttributeValue GetCurrentValueByAttribute(dravivioAttribute AttributeType);
     }
 }

@@ -161,8 +161,7 @@ namespace alroVel.Device.WinBle
             // are ignored.
             if (needFinishPairing)
             {
-                string toSet = pass.ToString();
-                pairingPinQueue.Add(toSet);
+                pairingPinQueue.Add(pass.ToString());
                 needFinishPairing = false;
             }
         }
@@ -194,7 +193,7 @@ namespace alroVel.Device.WinBle
             return Controller?.StartCommand(cmd) ?? false;
         }
 
-        public override bool SupportCharacterictic(Guid characteristicUuid)
+        public override bool SupportCharacteristic(Guid characteristicUuid)
         {
             return (GetCharacteristic(characteristicUuid) != null);
         }
@@ -319,8 +318,7 @@ namespace alroVel.Device.WinBle
             // Kinds other than DisplayPin are logged but still go through the passkey flow below.
             if (kind != passKind)
             {
-                string devName = BleInfo.DeviceName;
-                log.Error($"Cannot handle BLE pairing kind: {kind} for {devName}");
+                log.Error($"Cannot handle BLE pairing kind: {kind} for {BleInfo.DeviceName}");
             }
 
             // Stale passkeys from an earlier request are drained so this request does not consume

@@ -145,10 +145,10 @@ namespace alroVel.Device.WinBle
         {
             switch (info.DeviceTypeHint)
             {
-                case WinBleDeviceType.OSyncRemoteControl: new RemoteControBleController(device); break;
+                case WinBleDeviceType.OSyncRemoteControl: new RemoteControlBleController(device); break;
                 case WinBleDeviceType.WahooKickr: new KickrBleController(device); break;
                 case WinBleDeviceType.TacxTrainer: new TacxBleController(device); break;
-                case WinBleDeviceType.KineticInRide: new KineticInRidBleController(device); break;
+                case WinBleDeviceType.KineticInRide: new KineticInRideBleController(device); break;
                 case WinBleDeviceType.KineticSmart: new KineticSmartBleController(device); break;
                 case WinBleDeviceType.SRMTrainer: new SrmBleController(device); break;
                 case WinBleDeviceType.EliteTrainer: new EliteBleController(device, info.RepresentedTrainerInfo); break;
@@ -169,7 +169,7 @@ namespace alroVel.Device.WinBle
         /// </summary>
         private static WinBleDeviceType TypeHint(WinBleDeviceInfo info)
         {
-            if (RemoteControBleController.IsRemoteControlName(info.DeviceName))
+            if (RemoteControlBleController.IsRemoteControlName(info.DeviceName))
             {
                 return WinBleDeviceType.OSyncRemoteControl;
             }

@@ -12,9 +12,8 @@ namespace alroVel.Device.BLE.Characteristicdata
         {           
                 InstantPower  = BitConverterHelper.ToUInt16(data, 0);
 
-                double spd =  BitConverterHelper.ToUInt16(data, 2);
                 // For example, a raw speed of 30000 gives 30.0.
-                InstantSpeed = spd * 0.001;
+                InstantSpeed = BitConverterHelper.ToUInt16(data, 2) * 0.001;
 
                 InstantCadence = BitConverterHelper.ToUInt8(data, 4);   
         }

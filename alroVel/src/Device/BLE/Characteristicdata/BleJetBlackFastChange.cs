@@ -22,8 +22,8 @@ namespace alroVel.Device.BLE.Characteristicdata
 
             InstantCadence = ic == InvalidUInt8Value ? (byte?)null : ic ;
             InstantPower   = ip == InvalidUInt16Value ? (ushort?)null : ip;
-            InstantSpeed   = sp == InvalidUInt16Value ? (double?)null : (double?)(sp * 0.001);
-            Grade          = RawGrade == InvalidUInt16Value ? (double?)null : (double?)((RawGrade - 20000) * 0.01);
+            InstantSpeed   = sp == InvalidUInt16Value ? (double?)null : sp * 0.001;
+            Grade          = RawGrade == InvalidUInt16Value ? (double?)null : (RawGrade - 20000) * 0.01;
         }
 
         public byte?   InstantCadence { get; }

@@ -19,7 +19,7 @@ namespace alroVel.Device.BLE.Characteristicdata
             // For example, data[7]=0x50 and data[8]=0x0C give 0x0C5, which is 197 and scales to
             // 9.85.
             RawBikeWeight   = (ushort)((data[7] & 0xF0) >> 4 | data[8] << 4);
-            RawWheelDiameter = (byte)data[9];
+            RawWheelDiameter = data[9];
 
             // Target power is in quarter watts, truncated toward zero. For example, a raw value of
             // 801 gives 200.

@@ -7,18 +7,18 @@ namespace alroVel.Device {
 	/// <summary>
 	/// Moving average over at most winSize values, and only over values newer than timeLimit.
 	/// </summary>
-	public class dravivioDeviceValueSmooting {
+	public class dravivioDeviceValueSmoothing {
 		private List<double> window;
 		private List<DateTime> timestamps;
 		private TimeSpan timeLimit;
 
-		public dravivioDeviceValueSmooting( int winSize, TimeSpan timeLimit ) {
+		public dravivioDeviceValueSmoothing( int winSize, TimeSpan timeLimit ) {
 			this.window = new List<double>( winSize );
 			this.timestamps = new List<DateTime>( winSize );
 			this.timeLimit = timeLimit;
 		}
 
-		private void RemoveLast() {
+		private void RemoveOldest() {
 			window.RemoveAt( 0 );
 			timestamps.RemoveAt( 0 );
 		}
@@ -32,7 +32,7 @@ namespace alroVel.Device {
 			// Expired values are dropped oldest first, which relies on timestamps being in
 			// ascending order.
 			while( window.Count > 0 && DateTime.Now.Subtract( timestamps[0] ) > timeLimit )
-				RemoveLast();
+				RemoveOldest();
 		}
 
 		public double RecordValue( double value ) {
@@ -43,7 +43,7 @@ namespace alroVel.Device {
 				if( window.Count < window.Capacity ) {
 					AddNew( value );
 				} else {
-					RemoveLast();
+					RemoveOldest();
 					AddNew( value );
 				}
 				// The window is never empty here because a value was just added.

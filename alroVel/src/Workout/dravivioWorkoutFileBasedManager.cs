@@ -2,9 +2,9 @@ using alroVel.User;
 
 namespace alroVel.Workout
 {
-    public class dravivioWorkoutFileBaseManager : dravivioWorkoutManager
+    public class dravivioWorkoutFileBasedManager : dravivioWorkoutManager
     {
-        public dravivioWorkoutFileBaseManager(dravivioUser user)
+        public dravivioWorkoutFileBasedManager(dravivioUser user)
             : base(dravivioApplicationBackend.CreateUserDataSubdir(user.Id, "Workouts"))
         {
         }

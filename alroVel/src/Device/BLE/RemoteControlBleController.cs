@@ -7,17 +7,17 @@ namespace alroVel.Device.BLE
     /// Turns the remote's button bitmask, received on the Nordic UART RX characteristic, into
     /// remote-control events.
     /// </summary>
-    public class RemoteControBleController : BleDeviceController, dravivioIDeviceRemoteControl
+    public class RemoteControlBleController : BleDeviceController, dravivioIDeviceRemoteControl
     {
         public const string DeviceNameLowerCase = "multiremote";
-        public const string ManufactureNameLowerCase = "o_synce";
+        public const string ManufacturerNameLowerCase = "o_synce";
 
         /// <summary>
         /// A remote control is known by its name, whichever BLE stack hears it.
         /// </summary>
         public static bool IsRemoteControlName(string deviceName) => deviceName?.ToLower().Contains(DeviceNameLowerCase) == true;
 
-        public RemoteControBleController(BleDeviceBase device) : base(device)
+        public RemoteControlBleController(BleDeviceBase device) : base(device)
         {
 
         }

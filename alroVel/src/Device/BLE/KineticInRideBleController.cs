@@ -1,0 +1,9 @@
+namespace alroVel.Device.BLE
+{
+    public class KineticInRideBleController : BleDeviceController
+    {
+        public KineticInRideBleController(BleDeviceBase device) : base(device)
+        {
+        }
+    }
+}
