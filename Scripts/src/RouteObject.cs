@@ -16,7 +16,7 @@ public class RouteObject : MonoBehaviour {
     Renderer[] renderers;
     protected Route route;
 
-    protected float lastAplha = 0;
+    protected float lastAlpha = 0;
 
     // Use this for initialization
     void Start () {
@@ -64,7 +64,7 @@ public class RouteObject : MonoBehaviour {
         {
             // The fade-in lead equals the gap between videoFrame and visibleFromFrame, kept
             // constant as the video advances.
-            visibleToFrame = trainingController.VideoFrame + (float)(videoFrame - visibleFromFrame);
+            visibleToFrame = trainingController.VideoFrame + (videoFrame - visibleFromFrame);
             
         }
 
@@ -81,37 +81,37 @@ public class RouteObject : MonoBehaviour {
         {
             // v cca 1 sec zmizení objektu
             
-            float aplha = 1;
+            float alpha = 1;
             if (visibleToFrame - videoFrame <= 10 && videoFrame < visibleToFrame)// 10 framů k objevení
             {
                
                 // Alpha rises over the last 10 frames of the window: with visibleToFrame 105 and
                 // videoFrame 100, alpha is 0.5.
-                aplha = Mathf.Lerp(0, 1, ((visibleToFrame - videoFrame) / 10f));
+                alpha = Mathf.Lerp(0, 1, ((visibleToFrame - videoFrame) / 10f));
                 
             }
             else if (videoFrame > visibleToFrame)
             { 
-                aplha = 0;
+                alpha = 0;
             }
 
             // u patternu to někdy problikne, to je ale blikání scény
-            if (Math.Abs(aplha - lastAplha) > Time.deltaTime)
+            if (Math.Abs(alpha - lastAlpha) > Time.deltaTime)
             {
-                if (aplha > lastAplha)
-                    aplha = lastAplha + Time.deltaTime;
+                if (alpha > lastAlpha)
+                    alpha = lastAlpha + Time.deltaTime;
                 else
-                    aplha = lastAplha - Time.deltaTime;
+                    alpha = lastAlpha - Time.deltaTime;
             }
 
-            lastAplha = aplha;
+            lastAlpha = alpha;
 
             foreach (Renderer m in renderers)
             {
                 // The renderer's own material is written, so objects sharing a material fade
                 // apart and the material asset stays as it is.
                 Color color = m.material.color;
-                color.a = aplha;
+                color.a = alpha;
 
                 m.material.color = color;
             }
@@ -120,7 +120,7 @@ public class RouteObject : MonoBehaviour {
         {
             // Restarting from 0 makes a reappearing object fade in again instead of jumping to its
             // old alpha.
-            lastAplha = 0; // nedělá se tady overlapp, ale vyskakování objektů
+            lastAlpha = 0; // nedělá se tady overlapp, ale vyskakování objektů
 
         }
 
@@ -132,9 +132,7 @@ public class RouteObject : MonoBehaviour {
     /// <param name="frame"></param>
     public void ResetPosition(float frame)
     {
-        Vector3 pos = route.GetCameraPosition(frame);
-
-        this.gameObject.transform.position = pos;
+        this.gameObject.transform.position = route.GetCameraPosition(frame);
 
     }
 }

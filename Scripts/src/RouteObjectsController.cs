@@ -26,10 +26,10 @@ public class RouteObjectsController:MonoBehaviour
         if (trainingController == null || trainingController.Route == null)
             return;
 
-        var timo = DateTime.UtcNow.Subtract(lastcheck).TotalSeconds;
+        var sinceLastCheck = DateTime.UtcNow.Subtract(lastcheck).TotalSeconds;
         // A negative interval means the clock went backwards; the check then runs instead of
         // waiting.
-        if  (timo >= 0 && timo < 1)
+        if  (sinceLastCheck >= 0 && sinceLastCheck < 1)
             return;// jen jednou za sekundu
 
         lastcheck = DateTime.UtcNow;

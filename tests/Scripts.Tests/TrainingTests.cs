@@ -97,7 +97,7 @@ namespace Scripts.Tests
             Assert.Equal((31 * 100 + 30 * 300) / 1000.0, rider.Work, 6);
             var np = rider.NormalizedPower;
             Assert.Equal(221.378, np, 3);
-            Assert.Equal(np / 200, rider.IntesityFactor, 6);
+            Assert.Equal(np / 200, rider.IntensityFactor, 6);
             Assert.Equal(61 * np * (np / 200) / (200 * 3600) * 100, rider.TrainingStressScore, 6);
 
             // Seconds without power are added only at the final save, as invalid.

@@ -259,7 +259,7 @@ namespace Assets.Scripts.Riders {
       }
     }
 
-    public double IntesityFactor {
+    public double IntensityFactor {
       get { return Ftp > 0 ? NormalizedPower / Ftp : 0; }
     }
 
@@ -268,7 +268,7 @@ namespace Assets.Scripts.Riders {
         if (Ftp <= 0)
           return 0;
         var seconds = ValidPowers.Count();
-        return seconds * NormalizedPower * IntesityFactor / (Ftp * 3600.0) * 100.0;
+        return seconds * NormalizedPower * IntensityFactor / (Ftp * 3600.0) * 100.0;
       }
     }
 

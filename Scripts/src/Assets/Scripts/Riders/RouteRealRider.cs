@@ -32,7 +32,7 @@ namespace Assets.Scripts.Riders {
     }
 
     public RouteRealRider(AddRiderData data) : base(data) {
-      RouteDistance = (float) data.initialDistance;
+      RouteDistance = data.initialDistance;
     }
 
     public void Initialize(Training training, Route route) {
@@ -117,8 +117,7 @@ namespace Assets.Scripts.Riders {
       }
 
       // Calc climb
-      var climb = Route.GetClimbBetween(startRouteDistance, RouteDistance);
-      Climb += climb;
+      Climb += Route.GetClimbBetween(startRouteDistance, RouteDistance);
     }
 
     #endregion

@@ -530,7 +530,7 @@ namespace Assets.Scripts.Trainings.Controllers
             trainingActivity.work = rider.Work;
             trainingActivity.normalizedPower = rider.NormalizedPower;
             trainingActivity.TSS = rider.TrainingStressScore;
-            trainingActivity.IF = rider.IntesityFactor;
+            trainingActivity.IF = rider.IntensityFactor;
 
             trainingActivity.allActivitySamples = rider.GetAllActivitySamples();
 

@@ -70,7 +70,7 @@ namespace Assets.Scripts.Trainings.Controllers
         private const float DefaultLaneCount = 6f;
 
         /// <summary>
-        /// Power target sent while paused. The same value is also the initial RealityLevel.
+        /// Power target sent while paused.
         /// </summary>
         private const float PausePowerResistance = 100f;
 
@@ -528,7 +528,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
             route.LoadRouteData(routeData);
 
-            RealityLevel = PausePowerResistance;
+            RealityLevel = 100;
 
             lastPlaybackSpeedChange = DateTime.MinValue;
 
@@ -637,10 +637,10 @@ namespace Assets.Scripts.Trainings.Controllers
 
                 if (arData != null)
                 {
-                    var trajectotryGameObject = SydenorLib.AR.ARMeshFactory.CreateTrajectory(route, 2, 5f, 5f, route.routeYOffset);
-                    trajectotryGameObject.transform.parent = route.transform;
-                    trajectotryGameObject.GetComponent<MeshRenderer>().material = zDepthShadowsMaterial;
-                    trajectotryGameObject.GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+                    var trajectoryGameObject = SydenorLib.AR.ARMeshFactory.CreateTrajectory(route, 2, 5f, 5f, route.routeYOffset);
+                    trajectoryGameObject.transform.parent = route.transform;
+                    trajectoryGameObject.GetComponent<MeshRenderer>().material = zDepthShadowsMaterial;
+                    trajectoryGameObject.GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 
                     var splitGatePrefab = Resources.Load<GameObject>("Models/Gate/SplitGate");
                     var finishGatePrefab = Resources.Load<GameObject>("Models/Gate/FinishGate");
@@ -693,7 +693,7 @@ namespace Assets.Scripts.Trainings.Controllers
                         // Offsets longer than 100, or any custom URL, put the object on the ground
                         // one camera height below the camera. Gates are then also rotated -90
                         // degrees about X.
-                        if (positionOffset.magnitude > PausePowerResistance || !string.IsNullOrEmpty(data.CustomUrl))
+                        if (positionOffset.magnitude > 100 || !string.IsNullOrEmpty(data.CustomUrl))
                         {
                             positionOffset = Vector3.up * arData.Route.CameraHeight * -1;
 
@@ -1092,7 +1092,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
         private void UpdateVideo()
         {
-            videoInterpolator.transform.localPosition = new Vector3(0, 0, Camera.main.nearClipPlane + MinVideoPlaybackChangeInterval);
+            videoInterpolator.transform.localPosition = new Vector3(0, 0, Camera.main.nearClipPlane + 0.1f);
 
             if (!this.videoInterpolator.Initialized)
                 return;
@@ -1112,7 +1112,7 @@ namespace Assets.Scripts.Trainings.Controllers
         {
             if (this.Training.IsRunning == true)
             {
-                if (messagingController.IntervalFromLastMessageSend("set_slope") >= 1)
+                if (messagingController.IntervalFromLastMessageSend("set_slope") >= MinSendSlopeInterval)
                 {
                     SendSlope();
                 }
@@ -1120,7 +1120,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
             if (this.Training.IsPaused == true)
             {
-                if (messagingController.IntervalFromLastMessageSend("set_power") >= 1)
+                if (messagingController.IntervalFromLastMessageSend("set_power") >= MinSendPowerInterval)
                 {
                     SendPower(PausePowerResistance);
                 }
@@ -1513,10 +1513,10 @@ namespace Assets.Scripts.Trainings.Controllers
             var riderDistance = rider.Speed * checkTime;
 
             float desiredDistance = desiredCameraDistance + riderDistance;
-            float cameraDistanceNext = CameraFrame + checkTime * videoPlaybackSpeed * route.VideoFps;
-            float cameraDistanceNextDistance = route.GetDistanceForFrame(cameraDistanceNext);
+            float nextCameraFrame = CameraFrame + checkTime * videoPlaybackSpeed * route.VideoFps;
+            float nextCameraDistance = route.GetDistanceForFrame(nextCameraFrame);
 
-            if (Math.Abs(desiredDistance - cameraDistanceNextDistance) > Math.Abs(distanceDiff))
+            if (Math.Abs(desiredDistance - nextCameraDistance) > Math.Abs(distanceDiff))
             {
                 float riderNextRouteFrame = route.GetFrameForDistance(rider.RouteDistance + riderDistance);
                 var averageVideoSpeed = route.AverageVideoSpeed(riderFrame, riderNextRouteFrame);
@@ -2201,8 +2201,7 @@ namespace Assets.Scripts.Trainings.Controllers
             int[] riderColorCounter = new int[UI.VTColor.RiderColors.Length];
             Array.Clear(riderColorCounter, 0, riderColorCounter.Length);
 
-            var allRiders = GetAllRiders(true);
-            foreach (var item in allRiders.Values)
+            foreach (var item in GetAllRiders(true).Values)
             {
                 var i = Array.IndexOf(UI.VTColor.RiderColors, item.Color);
                 if (i != -1)
