@@ -141,28 +141,28 @@ namespace alroVel.Device.BlueGiga
             return handle;
         }
 
-        public void Disconnect(int connection)
+        public void Disconnect(int handle)
         {
-            Close(connection);
+            Close(handle);
         }
 
         /// <summary>The characteristics of the connected peripheral with their services.</summary>
-        public IList<(Guid Service, Guid Characteristic)> DiscoverCharacteristics(int connection)
+        public IList<(Guid Service, Guid Characteristic)> DiscoverCharacteristics(int handle)
         {
-            var peripheral = Find(connection);
+            var peripheral = Find(handle);
             if (peripheral == null)
                 return new List<(Guid, Guid)>();
             return peripheral.Services.SelectMany(s => s.Characteristics.Select(c => (s.Uuid, c.Uuid))).ToList();
         }
 
-        public bool Write(int connection, Guid characteristic, byte[] data)
+        public bool Write(int handle, Guid characteristic, byte[] data)
         {
-            return Find(connection)?.Write(characteristic, data) == true;
+            return Find(handle)?.Write(characteristic, data) == true;
         }
 
-        public byte[] Read(int connection, Guid characteristic)
+        public byte[] Read(int handle, Guid characteristic)
         {
-            return Find(connection)?.Read(characteristic);
+            return Find(handle)?.Read(characteristic);
         }
 
         public void Dispose()
@@ -219,10 +219,10 @@ namespace alroVel.Device.BlueGiga
             AccessibleChanged?.Invoke(value);
         }
 
-        private BlePeripheral Find(int connection)
+        private BlePeripheral Find(int handle)
         {
             lock (connections)
-                return connections.TryGetValue(connection, out var c) ? c.Peripheral : null;
+                return connections.TryGetValue(handle, out var c) ? c.Peripheral : null;
         }
 
         private Connection Close(int handle)

@@ -12,7 +12,7 @@ namespace Scripts.Tests
     public class RiderPhysicsTests
     {
         // 500 m flat at 100 m, then 500 m climbing 6% to 130 m.
-        static Route ClimbRoute(params RoutePoint[] points)
+        static Route LoadRoute(params RoutePoint[] points)
         {
             var route = new GameObject("Route").AddComponent<Route>();
             route.LoadRouteData(new SetRouteData
@@ -47,7 +47,7 @@ namespace Scripts.Tests
         public void RouteRiderRidesTheClimbToTheFinish()
         {
             EngineLoop.Reset();
-            var route = ClimbRoute();
+            var route = LoadRoute();
             var training = new Training();
             var rider = Rider(route, training);
             training.Start();
@@ -88,7 +88,7 @@ namespace Scripts.Tests
         public void RealityLevelSpeedCapAndRollingStop()
         {
             EngineLoop.Reset();
-            var climb = ClimbRoute(
+            var climb = LoadRoute(
                 new RoutePoint { distance = 0, altitude = 0 },
                 new RoutePoint { distance = 5000, altitude = 400 });
             var training = new Training();
@@ -105,7 +105,7 @@ namespace Scripts.Tests
             Assert.Equal(5.935f, half.Speed, 3);
 
             // Downhill the slope is not scaled, and the speed stops at 20 m/s.
-            var descent = ClimbRoute(
+            var descent = LoadRoute(
                 new RoutePoint { distance = 0, altitude = 1000 },
                 new RoutePoint { distance = 5000, altitude = 0 });
             training = new Training();
@@ -116,7 +116,7 @@ namespace Scripts.Tests
             Assert.Equal(RouteRealRider.MaxSpeed, fast.Speed);
 
             // Without power on the flat the rider slows, then below 1 m/s stops at once.
-            var flat = ClimbRoute(new RoutePoint { distance = 0 }, new RoutePoint { distance = 5000 });
+            var flat = LoadRoute(new RoutePoint { distance = 0 }, new RoutePoint { distance = 5000 });
             training = new Training();
             var coasting = Rider(flat, training);
             training.Start();

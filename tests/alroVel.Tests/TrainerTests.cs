@@ -56,35 +56,35 @@ namespace alroVel.Tests
         public void TechnogymWritesControlPointMessagesAndWaitsForTheEcho()
         {
             var device = Technogym(out var peripheral, out var writes);
-            Action data = () => peripheral.Notify(PowerChar, new byte[] { 0, 0, 100, 0 });
+            Action sendPower = () => peripheral.Notify(PowerChar, new byte[] { 0, 0, 100, 0 });
             // Messages are spaced at least 1 s from the controller's start.
             Thread.Sleep(1100);
 
             Assert.True(BleRig.Run(device, SetPower, 200).Success);
-            data();
+            sendPower();
             Assert.Equal(new byte[] { 0x00, 0x01, 200, 0 }, BleRig.NextWrite(writes));
             Assert.Equal(100, device.GetCurrentValueByAttribute(dravivioAttribute.Power).Value);
 
             // No second message before the echo...
             BleRig.Run(device, SetPower, 250);
-            data();
+            sendPower();
             BleRig.NoWrite(writes);
             // ...which lets it go,
             peripheral.Notify(Sim, new byte[] { 0x00, 0x01, 200, 0 });
             Assert.Equal(new byte[] { 0x00, 0x01, 250, 0 }, BleRig.NextWrite(writes));
             // and the echo of the target stops the sending.
             peripheral.Notify(Sim, new byte[] { 0x00, 0x01, 250, 0 });
-            data();
+            sendPower();
             BleRig.NoWrite(writes);
 
             // Slope drops the power target: 5.5 % and 75 + 11 kg without a user-defined environment.
             BleRig.Run(device, SetSlope, 5.5f);
-            data();
+            sendPower();
             var slope = new byte[] { 0xE9, 0x01, 55, 0, 0x5C, 0x03, 4, 52, 0 };
             Assert.Equal(slope, BleRig.NextWrite(writes));
             // Without an echo the message is sent again after the 3 s timeout.
             Thread.Sleep(3100);
-            data();
+            sendPower();
             Assert.Equal(slope, BleRig.NextWrite(writes));
 
             // The confirmed power asked for again before the slope's echo takes power mode back.
@@ -94,7 +94,7 @@ namespace alroVel.Tests
             peripheral.Notify(Sim, new byte[] { 0x00, 0x01, 250, 0 });
             device.Settings = new dravivioDeviceUserDefinedEnvironment(new dravivioUser { Weight = 70 }, new dravivioBike { Weight = 9 });
             BleRig.Run(device, SetSlope, -4.2f);
-            data();
+            sendPower();
             Assert.Equal(new byte[] { 0xE9, 0x01, 0xD6, 0xFF, 0x16, 0x03, 4, 52, 0 }, BleRig.NextWrite(writes));
         }
 
